@@ -1,0 +1,29 @@
+using System.Security;
+
+using pdftron.PDF;
+
+using Obvabex.Application.Services;
+
+namespace Obvabex.Application.Modules.EditingTools
+{
+    /// <summary>
+    /// Password operations on PDFs. Each returns false on failure, and only the path overloads save
+    /// a file.
+    /// </summary>
+    public interface IProtectionService
+    {
+        ISessionService SessionService { get; }
+
+        INotificationService NotificationService { get; }
+
+        IModalService ModalService { get; }
+
+        bool Protect(PDFDoc document, byte[] password);
+
+        bool Protect(string path, string outputPath, byte[] password);
+
+        bool Unprotect(PDFDoc document);
+
+        bool Unprotect(string path, string outputPath, byte[] password);
+    }
+}

@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Obvabex.Application.Modules.EditingTools
+{
+    public partial class FileLocationSelector : UserControl
+    {
+        /// <summary>
+        /// Code-behind only; the layout and bindings are defined in XAML.
+        /// </summary>
+        public FileLocationSelector()
+        {
+            InitializeComponent();
+        }
+    }
+}

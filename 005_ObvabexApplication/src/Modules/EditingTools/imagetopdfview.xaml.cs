@@ -1,0 +1,17 @@
+using Obvabex.Application.ViewModels;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace Obvabex.Application.Modules.EditingTools
+{
+    public partial class ImageToPdfView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only; the layout and bindings are defined in XAML.
+        /// </summary>
+        public ImageToPdfView()
+        {
+            InitializeComponent();
+        }
+    }
+}

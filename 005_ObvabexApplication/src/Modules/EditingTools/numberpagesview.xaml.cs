@@ -1,0 +1,15 @@
+using System.Windows.Controls;
+
+namespace Obvabex.Application.Modules.EditingTools
+{
+    public partial class NumberPagesView : UserControl
+    {
+        /// <summary>
+        /// Code-behind only; the layout and bindings are defined in XAML.
+        /// </summary>
+        public NumberPagesView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using System.Windows.Controls;
+
+namespace Obvabex.Application.Modules.GridView;
+
+public partial class SplitView : UserControl
+{
+    /// <summary>
+    /// View hosting the split panel's list.
+    /// </summary>
+    public SplitView()
+    {
+        InitializeComponent();
+    }
+}

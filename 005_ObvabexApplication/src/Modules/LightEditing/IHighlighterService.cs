@@ -1,0 +1,19 @@
+using Obvabex.Application.Modules.LightEditing.Interactors;
+using Obvabex.Application.Modules.LightEditing.Services;
+using Obvabex.Application.Properties;
+using Obvabex.Application.Services;
+using Obvabex.Desktop.Tracking.POCO;
+using Obvabex.Desktop.Tracking.Services;
+
+namespace Obvabex.Application.Modules.LightEditing
+{
+    /// <summary>
+    /// A get and save pair for HighlighterModel. The pencil, shape and text services follow the
+    /// same pattern.
+    /// </summary>
+    public interface IHighlighterService
+    {
+        HighlighterModel GetSavedTool();
+        void SaveTool(HighlighterModel highlighter);
+    }
+}
