@@ -1,4 +1,5 @@
 using System.Text;
+using ObvaBex.Desktop.Extensions;
 
 namespace ObvaBex.Desktop.Tracking;
 
@@ -114,7 +115,7 @@ public static class Event
                 custom_string3 = GetTruncatedError(error)
             };
         
-        public static AnalyticsEvent LoggedOut(int logoutType) =>
+        public static AnalyticsEvent LoggedOut(int logoutType = 0) =>
             new("desktop.user.logged_out")
             {
                 custom_int1 = logoutType

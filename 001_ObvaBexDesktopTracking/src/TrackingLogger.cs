@@ -48,6 +48,14 @@ public partial class TrackingLogger : ILogger
         _trackingService.TrackAsync(ObvaBex.Desktop.Tracking.Event.App.Crashed(message));
     }
 
+    /// <summary>
+    /// Every enabled entry becomes a crash event, so only errors and worse are enabled.
+    /// </summary>
+    public bool IsEnabled(LogLevel logLevel)
+    {
+        return logLevel >= LogLevel.Error && logLevel != LogLevel.None;
+    }
+
     public IDisposable BeginScope<TState>(TState state)
     {
         return null;

@@ -201,6 +201,7 @@ namespace ObvaBex.Desktop.Tracking
 
         private void Log(Exception ex)
         {
+            _logger.LogError(TrackingLogger.NotACrash, ex, "Failed to post to analytics");
         }
     }
 }

@@ -47,7 +47,12 @@ namespace Obvabex.Desktop.Services
         /// <summary>
         /// Printing was completed
         /// </summary>
-        Completed
+        Completed,
+
+        /// <summary>
+        /// Printing failed for another reason
+        /// </summary>
+        Failed
     }
 
     public interface IPrintService

@@ -89,10 +89,10 @@ namespace Obvabex.Desktop.Services
                     }
 
                     CreatePage(filePath, options, doc, bld, writer);
-                    // Every document is saved to the same savePath, so each later image overwrites
-                    // the earlier file, and the list repeats that path.
-                    doc.Save(savePath, SDFDoc.SaveOptions.e_compatibility);
-                    savedFiles.Add(savePath);
+                    // Each document is saved in savePath's folder under its image's name.
+                    var pdfPath = Path.Combine(Path.GetDirectoryName(savePath) ?? string.Empty, Path.GetFileNameWithoutExtension(filePath) + ".pdf");
+                    doc.Save(pdfPath, SDFDoc.SaveOptions.e_compatibility);
+                    savedFiles.Add(pdfPath);
                 }
             }
 

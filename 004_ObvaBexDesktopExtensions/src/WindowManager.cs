@@ -6,8 +6,8 @@ public static class WindowManager {
     /// <summary>
     /// Takes the main window handle of the current process.
     /// </summary>
-    public static bool Focus(bool force = false) =>
-        Focus(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, force);
+    public static bool Focus(bool bringToFront = false) =>
+        Focus(System.Diagnostics.Process.GetCurrentProcess().MainWindowHandle, bringToFront);
 
     public static bool Focus(IntPtr hWnd, bool force = false) {
         if (force) {

@@ -10,6 +10,7 @@ using Polly;
 using Polly.Extensions.Http;
 using Refit;
 using ObvaBex.Desktop.Auth.Middleware;
+using ObvaBex.Desktop.Auth.Models;
 using ObvaBex.Desktop.Auth.Services;
 using ObvaBex.Desktop.Extensions;
 using ObvaBex.Desktop.Extensions.Exceptions;
@@ -22,6 +23,7 @@ using Obvabex.Application.Modules.BatchTools;
 using Obvabex.Application.Modules.EditingTools;
 using Obvabex.Application.Modules.LightEditing;
 using Obvabex.Application.Modules.Surveys;
+using Obvabex.Application.Properties;
 using Obvabex.Application.Services;
 using Obvabex.Application.Services.Conversion;
 using Obvabex.Application.Services.OfficeToPdfConversion;
@@ -113,6 +115,7 @@ namespace Obvabex.Application
 			tmp?.AddProvider(new TrackingLoggerProvider(trackingService));
 			SetupExceptionHandling();
 
+			TranslationSource.Instance.AddResourceManager(Obvabex.Translations.Resource.ResourceManager);
 			System.Threading.Thread.CurrentThread.CurrentUICulture = new System.Globalization.CultureInfo(TranslationSource.MyLanguage);
 		}
 
@@ -180,7 +183,7 @@ namespace Obvabex.Application
 			services.AddTransient<IImageToPdfConverter>(o => new ImageToPdfConverter());
 
 			services.AddSingleton<IRecentFilesService>(provider => new RecentFilesService(
-				Messenger.Default,
+				GalaSoft.MvvmLight.Messaging.Messenger.Default,
 				provider.GetService<IDocumentStorageService>(),
 				provider.GetService<ILogger<RecentFilesService>>()
 			));
@@ -324,6 +327,21 @@ namespace Obvabex.Application
 			}
 
 			return _host.Services.GetRequiredService<MainWindow>();
+		}
+
+		/// <summary>
+		/// Installs the default thread principal, holding the cached user or an anonymous identity,
+		/// which sign-in and sign-out later change.
+		/// </summary>
+		private void CheckAuthState()
+		{
+			var cachedUser = ServiceProvider.GetService<ITokenService>()?.GetCachedUser(false);
+			var principal = new UserPrincipal
+			{
+				Identity = cachedUser != null ? new UserIdentity(cachedUser) : new AnonymousIdentity()
+			};
+			AppDomain.CurrentDomain.SetThreadPrincipal(principal);
+			System.Threading.Thread.CurrentPrincipal = principal;
 		}
 
 		private static IEnumerable<ProductInfoHeaderValue> GetUserAgentValues(string localToken)

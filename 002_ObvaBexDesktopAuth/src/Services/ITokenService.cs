@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using Microsoft.Extensions.Logging;
 using Microsoft.Extensions.Options;
 using Newtonsoft.Json;
-using ObvaBex.Desktop.Auth.Extensions;
 using ObvaBex.Desktop.Auth.Models;
 
 namespace ObvaBex.Desktop.Auth.Services;

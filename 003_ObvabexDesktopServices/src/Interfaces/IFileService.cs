@@ -43,6 +43,10 @@ public enum OutputType
 {
     Overwrite,
     Duplicate,
+    /// <summary>
+    /// A separate copy written next to the source file.
+    /// </summary>
+    SourceLocation,
 }
 
 public interface IPdfToImageConverter

@@ -19,9 +19,6 @@ namespace Obvabex.Desktop.Services.Middleware
         {
             _options = options;
             _userId = userId;
-            // Setting InnerHandler here lets the handler be passed straight to new
-            // HttpClient(handler).
-            InnerHandler = new HttpClientHandler();
         }
 
         protected override async Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken)

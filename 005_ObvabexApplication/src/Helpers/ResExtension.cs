@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Data;
 using System.Windows.Markup;
 using System.Resources;
+using Obvabex.Application.Properties;
 
 namespace Obvabex.Application.Helpers;
 
@@ -11,6 +12,16 @@ public partial class ResExtension : MarkupExtension
     public ResExtension(string stringName)
     {
         this.StringName = stringName;
+    }
+
+    /// <summary>
+    /// A binding to the translated string, which follows language changes; the key itself when
+    /// there is no entry for it.
+    /// </summary>
+    public override object ProvideValue(IServiceProvider serviceProvider)
+    {
+        var target = (serviceProvider.GetService(typeof(IProvideValueTarget)) as IProvideValueTarget)?.TargetObject;
+        return CreateBinding(target, StringName)?.ProvideValue(serviceProvider) ?? StringName;
     }
 
     private static ResourceManager GetResourceManager(object control)

@@ -179,7 +179,12 @@ public class SingleInstanceManager : IDisposable
         if (h.Handle == IntPtr.Zero) throw new Exception("Main window must be shown before calling Run");
         _hWndSource = HwndSource.FromHwnd(h.Handle);
         _hWndSource.AddHook(MessageHook);
-        _mutex.ReleaseMutex();
+        // Released once, by the first hook; a window re-hooked later no longer owns the mutex.
+        if (_owned)
+        {
+            _owned = false;
+            _mutex?.ReleaseMutex();
+        }
     }
 
     void BringToFront()

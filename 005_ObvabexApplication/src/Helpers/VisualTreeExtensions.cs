@@ -3,7 +3,7 @@ using System.Windows.Media;
 
 namespace Obvabex.Application.Helpers;
 
-public class VisualTreeExtensions
+public static class VisualTreeExtensions
 {
     /// <summary>
     /// Starts at the parent, so the child itself is never returned. Returns null at the root.
@@ -34,7 +34,7 @@ public class VisualTreeExtensions
     /// name differs is skipped along with everything below it. An empty name returns the first T; a
     /// null parent gives null.
     /// </summary>
-    public static T? FindChildByName<T>(DependencyObject? parent, string? childName)
+    public static T? FindChildByName<T>(this DependencyObject? parent, string? childName)
        where T : DependencyObject
     {
         // Confirm parent is valid.

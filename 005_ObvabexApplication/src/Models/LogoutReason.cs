@@ -5,6 +5,6 @@ namespace Obvabex.Application.Models
     /// </summary>
     public enum LogoutReason
     {
-        Manually, SessionExpired
+        Manually, SessionExpired, Unauthorised
     }
 }

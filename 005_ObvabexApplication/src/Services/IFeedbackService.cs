@@ -1,5 +1,3 @@
-using Obvabex.Desktop.Tracking.POCO;
-using Obvabex.Desktop.Tracking.Services;
 using System.Threading.Tasks;
 
 namespace Obvabex.Application.Services

@@ -1,7 +1,4 @@
-using Obvabex.Desktop.Auth.Account;
 using Obvabex.Desktop.Services.Interfaces;
-using Obvabex.Desktop.Tracking.POCO;
-using Obvabex.Desktop.Tracking.Services;
 using System.Threading.Tasks;
 
 namespace Obvabex.Application.Services

@@ -156,9 +156,9 @@ public class ModalService : IModalService
             {
                 switch (result)
                 {
-                    // Only the close button counts as confirming and runs action; clicking outside
+                    // Only the primary button counts as confirming and runs action; clicking outside
                     // or closing from code keeps the user on the page.
-                    case CloseReason.CloseButton:
+                    case CloseReason.ClosingButton:
                         stayOnPage = false;
                         break;
 

@@ -48,7 +48,7 @@ public class RecentFilesService : IRecentFilesService
 
     private void DocChanged(MessengerNotification<FileInfo> notificationMessage)
     {
-        if (notificationMessage.Type == MessengerEnum.DocOpened || notificationMessage.Type == MessengerEnum.DocSaved)
+        if (notificationMessage.Type == MessengerEnum.DocLoaded || notificationMessage.Type == MessengerEnum.DocSaved)
         {
             Add(notificationMessage.Content.FilePath);
         }

@@ -117,7 +117,7 @@ public class SessionService : ViewModelBase, ISessionService
 
                     // The tracking task is not awaited, so the update does not wait for tracking
                     // to finish.
-                    _trackingService.TrackAsync(Event.User.LoggedOut((int)LogoutTrigger.Unauthorised));
+                    _trackingService.TrackAsync(Event.User.LoggedOut((int)LogoutReason.Unauthorised));
                 }
             }
             finally

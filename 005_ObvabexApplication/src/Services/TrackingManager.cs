@@ -37,10 +37,10 @@ public static class TrackingManager
                 break;
             case LightEditingAnnotationType.Line:
                 // Lines and arrows have no fill, so None is sent in the fill slot.
-                command.Execute(Event.Annotation.ShapeUsed("line", "toolbar", (int)ShapeColorType.None, (int)ShapeService.GetSelectedStrokeThicknessType(currentTool.StrokeThickness), (int)ShapeService.GetSelectedStrokeColorType(currentTool.StrokeColor.ToString()), false, ""));
+                command.Execute(Event.Annotation.ShapeUsed("line", "toolbar", (int)ShapeSelectableFillColorType.None, (int)ShapeService.GetSelectedStrokeThicknessType(currentTool.StrokeThickness), (int)ShapeService.GetSelectedStrokeColorType(currentTool.StrokeColor.ToString()), false, ""));
                 break;
             case LightEditingAnnotationType.Arrow:
-                command.Execute(Event.Annotation.ShapeUsed("arrow", "toolbar", (int)ShapeColorType.None, (int)ShapeService.GetSelectedStrokeThicknessType(currentTool.StrokeThickness), (int)ShapeService.GetSelectedStrokeColorType(currentTool.StrokeColor.ToString()), false, ""));
+                command.Execute(Event.Annotation.ShapeUsed("arrow", "toolbar", (int)ShapeSelectableFillColorType.None, (int)ShapeService.GetSelectedStrokeThicknessType(currentTool.StrokeThickness), (int)ShapeService.GetSelectedStrokeColorType(currentTool.StrokeColor.ToString()), false, ""));
                 break;
             case LightEditingAnnotationType.Text:
                 command.Execute(Event.Annotation.TextUsed("text", "toolbar", (int)TextService.GetSelectedForegroundColorType(currentTool.StrokeColor.ToString()), (int)currentTool.StrokeThickness, false, ""));

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Obvabex.Application.Controls;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.Properties;
 using Obvabex.Application.Services;

@@ -25,7 +25,6 @@ using Obvabex.Application.Modules.Surveys;
 using Obvabex.Application.Models;
 using Obvabex.Application.Properties;
 using Obvabex.Application.Resources.Controls;
-using Obvabex.Application.Resources.Controls.LightEditing;
 using Obvabex.Application.Services;
 using ObvaBex.Desktop.Extensions;
 using ObvaBex.Desktop.Tracking;
@@ -33,6 +32,7 @@ using Obvabex.Desktop.Services;
 using Obvabex.Translations;
 using static pdftron.PDF.PDFViewWPF;
 using FileInfo = Obvabex.Application.Messenger.FileInfo;
+using PageOrientation = Obvabex.Desktop.Services.PageOrientation;
 
 namespace Obvabex.Application.ViewModels
 {
@@ -571,7 +571,7 @@ namespace Obvabex.Application.ViewModels
             // used for successful opens.
             if (!string.Equals(filePath, _documentStorageService.GetWelcomeFilePath(), StringComparison.OrdinalIgnoreCase))
             {
-                TrackEventAsyncCommand.Execute(Event.Document.Opened("unknown", trigger, fileSize, 0, 0.0, isCrasher: true, error));
+                TrackEventAsyncCommand.Execute(Event.Document.Opened("unknown", trigger, fileSize, 0, 0.0, isFailed: true, error));
             }
         }
 
@@ -637,13 +637,13 @@ namespace Obvabex.Application.ViewModels
                 NewDocumentToOpen.IsProtected = true;
                 MessengerNotificationAction<object, ProtectData> message = new MessengerNotificationAction<object, ProtectData>(Parent, MessengerEnum.OpenProtectedDocumentWindow, NewDocumentToOpen, delegate(ProtectData result)
                 {
-                    if (result.CloseReason == CloseReason.Ok)
+                    if (result.CloseReason == CloseReason.ClosingButton)
                     {
                         IsCurrentDocumentProtected = true;
                         // The password is kept so printing can pass it on later.
                         _password = result.SecuredPassword;
                     }
-                    continuation?.Invoke(obj: result.CloseReason == CloseReason.Ok);
+                    continuation?.Invoke(obj: result.CloseReason == CloseReason.ClosingButton);
                 });
                 MessengerInstance.Send(message);
             }
@@ -708,7 +708,7 @@ namespace Obvabex.Application.ViewModels
             _openFileStopwatch.Stop();
             if (IsCurrentDocumentTracked)
             {
-                TrackEventAsyncCommand.Execute(Event.Document.Opened((IsCurrentDocumentProtected ? "protected" : "unprotected"), CurrentOpenedDocument.OpenSourceTrigger, CurrentOpenedDocument.FileSize, CurrentOpenedDocument.Doc.GetPageCount(), _openFileStopwatch.ElapsedMilliseconds, isCrasher: false, TrackTabs()));
+                TrackEventAsyncCommand.Execute(Event.Document.Opened((IsCurrentDocumentProtected ? "protected" : "unprotected"), CurrentOpenedDocument.OpenSourceTrigger, CurrentOpenedDocument.FileSize, CurrentOpenedDocument.Doc.GetPageCount(), _openFileStopwatch.ElapsedMilliseconds, isFailed: false, TrackTabs()));
             }
             SendDocLoadedMessage();
         }
@@ -791,12 +791,12 @@ namespace Obvabex.Application.ViewModels
                 {
                     if (!string.IsNullOrEmpty(trigger) && IsCurrentDocumentTracked)
                     {
-                        TrackEventAsyncCommand.Execute(Event.Document.SavedAs(trigger, isCrasher: true, ex.Message));
+                        TrackEventAsyncCommand.Execute(Event.Document.SavedAs(trigger, isFailed: true, ex.Message));
                     }
                 }
                 else if (!string.IsNullOrEmpty(trigger) && IsCurrentDocumentTracked)
                 {
-                    TrackEventAsyncCommand.Execute(Event.Document.Saved(trigger, isCrasher: true, ex.Message));
+                    TrackEventAsyncCommand.Execute(Event.Document.Saved(trigger, isFailed: true, ex.Message));
                 }
                 ToastModel.ShowSimpleError(this, Resource.Exception_SavePdfFailed);
                 // On failure no DocSaved message is sent and the tab keeps its path and changed
@@ -862,9 +862,9 @@ namespace Obvabex.Application.ViewModels
             bool stayOnDoc = true;
             ModalService.Open(Parent, Modal.SaveDocument, null, delegate(CloseReason result)
             {
-                // Ok saves, then closes. Cancel closes and discards the changes. Back keeps the
-                // tab open.
-                if (result == CloseReason.Cancel || result == CloseReason.Ok)
+                // The primary button saves, then closes. The secondary one closes and discards the
+                // changes. Any other close keeps the tab open.
+                if (result == CloseReason.SecondaryButton || result == CloseReason.ClosingButton)
                 {
                     stayOnDoc = false;
                 }
@@ -874,7 +874,7 @@ namespace Obvabex.Application.ViewModels
                 }
                 if (!stayOnDoc)
                 {
-                    if (result == CloseReason.Ok)
+                    if (result == CloseReason.ClosingButton)
                     {
                         SaveFile(null);
                     }
@@ -900,7 +900,7 @@ namespace Obvabex.Application.ViewModels
                 bool isSuccess = result != PrintResult.Failed;
                 string errorReason = result == PrintResult.Failed ? string.Empty : result.ToString();
                 // A print cancelled by the user is not tracked.
-                if (IsCurrentDocumentTracked && result != PrintResult.Cancelled)
+                if (IsCurrentDocumentTracked && result != PrintResult.Canceled)
                 {
                     TrackEventAsyncCommand.Execute(Event.Document.Printed(trigger, CurrentOpenedDocument.Doc.GetPageCount(), isSuccess, errorReason));
                 }
@@ -914,7 +914,7 @@ namespace Obvabex.Application.ViewModels
             {
                 // The viewer snapshot is taken before the document is marked changed, so the
                 // change becomes an undo step.
-                PDFViewControl.TakeSnapshot();
+                PDFViewControl.TakeSnapshot(true);
                 IsDocChanged = true;
             }
             // The layout is refreshed even without modifications, because page counts or sizes may

@@ -71,7 +71,7 @@ namespace Obvabex.Application.ViewModels
             IUtilitiesService utilitiesService,
             IUpdateService updateService,
             ILogger<MainViewModel> logger)
-            : base(parentViewModel: null, sessionService, trackingService, modalService)
+            : base(parent: null, sessionService, trackingService, modalService)
         {
             _utilitiesService = utilitiesService;
             _updateService = updateService;
@@ -313,7 +313,7 @@ namespace Obvabex.Application.ViewModels
                     }
                     else
                     {
-                        TrackEventAsyncCommand.Execute(Event.App.Opened(Language: TranslationSource.MyLanguage));
+                        TrackEventAsyncCommand.Execute(Event.App.Opened(language: TranslationSource.MyLanguage));
                     }
                 }
 
@@ -437,7 +437,7 @@ namespace Obvabex.Application.ViewModels
             Tabs.Add(vm);
             SelectedTab = vm;
             var honeymilk = TrackBatchTabs(sidePanelType);
-            TrackEventAsyncCommand.Execute(Event.Page.Opened(Page: sidePanelType.EnumDescription(), Trigger: trigger, Value: honeymilk));
+            TrackEventAsyncCommand.Execute(Event.Page.Opened(page: sidePanelType.EnumDescription(), trigger: trigger, tabInfo: honeymilk));
             return vm;
         }
 
@@ -798,7 +798,7 @@ namespace Obvabex.Application.ViewModels
             {
                 // CanCloseWindow is still false only on the first completed pass, so the Closed
                 // event is tracked once.
-                TrackEventCommand.Execute(Event.App.Closed(Language: TranslationSource.MyLanguage));
+                TrackEventCommand.Execute(Event.App.Closed(language: TranslationSource.MyLanguage));
             }
 
             //Win close

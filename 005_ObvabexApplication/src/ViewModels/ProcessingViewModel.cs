@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.Models;
-using Obvabex.Application.Resources.Implementation.Transfer;
 using ObvaBex.Desktop.Auth;
 using System;
 using System.Net.Http;

@@ -18,6 +18,8 @@ using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Media;
+using Rect = System.Windows.Rect;
+using TextSearch = pdftron.PDF.TextSearch;
 
 namespace Obvabex.Application.ViewModels
 {

@@ -1,8 +1,5 @@
 using Microsoft.Extensions.DependencyInjection;
 using Obvabex.Application.Helpers;
-using Obvabex.Application.ViewModels.Help;
-using Obvabex.Application.ViewModels.Modals;
-using Obvabex.Application.Views.Pages;
 
 namespace Obvabex.Application.ViewModels;
 

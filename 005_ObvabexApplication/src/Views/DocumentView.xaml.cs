@@ -81,5 +81,21 @@ public partial class DocumentView : UserControl
             doc.FloatingPanel.Zoom = viewer.GetZoom();
         }
     }
+
+    // The viewer's routed events are handed to the document's commands.
+    private void MainPdfView_AnnotationAdded(Object sender, RoutedEventArgs e)
+    {
+        (DataContext as DocumentViewModel)?.SetAnnotationAddedCommand.Execute(null);
+    }
+
+    private void MainPdfView_AnnotationsChanged(Object sender, Obvabex.Application.Resources.Controls.AnnotationsChangedEventArgs e)
+    {
+        (DataContext as DocumentViewModel)?.SetDocumentChangedCommand.Execute(null);
+    }
+
+    private void MainPdfView_HistoryChanged(Object sender, Obvabex.Application.Resources.Controls.HistoryChangedEventArgs e)
+    {
+        (DataContext as DocumentViewModel)?.HistoryChangedCommand.Execute(e);
+    }
     #endregion
 }

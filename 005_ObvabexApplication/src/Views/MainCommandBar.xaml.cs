@@ -19,6 +19,21 @@ namespace Obvabex.Application.Views
         }
 
         /// <summary>
+        /// The account and log-in buttons open their menus on a left click.
+        /// </summary>
+        private void AccountButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.AccountContextMenu.PlacementTarget = (UIElement)sender;
+            this.AccountContextMenu.IsOpen = true;
+        }
+
+        private void LoginButton_Click(object sender, RoutedEventArgs e)
+        {
+            this.LoginContextMenu.PlacementTarget = (UIElement)sender;
+            this.LoginContextMenu.IsOpen = true;
+        }
+
+        /// <summary>
         /// The button lives inside the menu's template, so closing has to be done by hand or the
         /// menu stays open after the click.
         /// </summary>

@@ -2,6 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using Obvabex.Application.Helpers;
+using Obvabex.Application.Modules.EditingTools;
 
 namespace Obvabex.Application.Modules.BatchTools
 {
@@ -41,7 +42,7 @@ namespace Obvabex.Application.Modules.BatchTools
             }
 
             // Files are only taken into the list while the tool is Ready.
-            if (ViewModel?.EditingToolStatusType != EditingToolStatusType.Ready)
+            if (ViewModel?.EditingToolStatusType != EditingToolStatusType.IsDefault)
             {
                 return;
             }
@@ -59,7 +60,7 @@ namespace Obvabex.Application.Modules.BatchTools
             // The drop is passed to the drag helper before the status check, so it runs even when
             // the files end up ignored.
             var files = ViewModel?.DragDrop.Drop(e.Data);
-            if (ViewModel?.EditingToolStatusType != EditingToolStatusType.Ready)
+            if (ViewModel?.EditingToolStatusType != EditingToolStatusType.IsDefault)
             {
                 return;
             }

@@ -1,14 +1,13 @@
 using AsyncAwaitBestPractices;
 using AsyncAwaitBestPractices.MVVM;
 using pdftron.PDF;
-using Obvabex.Application.BusinessLogic;
 using Obvabex.Application.Helpers;
 using Obvabex.Application.Modules.BatchTools;
 using Obvabex.Application.Services;
 using Obvabex.Application.Services.Conversion;
 using Obvabex.Application.ViewModels;
 using Obvabex.Desktop.Services.Interfaces;
-using Obvabex.Desktop.Tracking;
+using ObvaBex.Desktop.Tracking;
 using Obvabex.Translations;
 using System;
 using System.Collections.ObjectModel;
@@ -138,7 +137,7 @@ namespace Obvabex.Application.Modules.EditingTools
                 SourceFileSizeText = FileSizeHelper.GetFileSize(pdfFilePath),
                 PdfPageCount = doc.GetPageCount(),
                 ConversionTrigger = selectedCompression.Trigger,
-                OutputType = OutputType.SingleFile,
+                OutputType = OutputType.Duplicate,
                 FileLocationType = FileLocationSelector.FileLocationType,
                 ConversionMode = (PdfConversionToMode)Enum.Parse(typeof(PdfConversionToMode), selectedCompression.CompressionType.ToString()),
             };

@@ -240,8 +240,8 @@ namespace Obvabex.Application.Modules.EditingTools {
 
                 case SidePanelType.BatchConvert:
                 case SidePanelType.BatchConvertOfficeToPdf:
-                case SidePanelType.BatchConvertImageToPdf:
-                case SidePanelType.BatchConvertPdfToImage:       return string.Format(Resource.BatchConvert_Completed_More, 0);
+                case SidePanelType.BatchImageToPdf:
+                case SidePanelType.BatchPdfToImage:              return string.Format(Resource.BatchConvert_Completed_More, 0);
 
                 case SidePanelType.BatchLock:          return string.Format(Resource.BatchProtect_Completed_More, 0);
 

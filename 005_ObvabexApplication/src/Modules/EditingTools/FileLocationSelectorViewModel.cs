@@ -23,7 +23,7 @@ namespace Obvabex.Application.Modules.EditingTools {
         private readonly GenericToolViewModelBase _parent;
 
         private bool _isSaveOptionsVisible;
-        private OutputType _outputType = OutputType.Save;
+        private OutputType _outputType = OutputType.Duplicate;
         private FileLocationType _fileLocationType;
         private string _convertedFileLocation;
         public FileLocationSelectorViewModel(GenericToolViewModelBase parent, bool isSaveOptionsVisible = false) {
@@ -168,9 +168,9 @@ namespace Obvabex.Application.Modules.EditingTools {
             // to the second.
             var outputPdf = Path.ChangeExtension(outputPath, null) + $"_{DateTime.Now:yyyyMMddHHmmss}_{tool}{Path.GetExtension(outputPath)}";
             
-            // Process mode returns the input path unchanged, so the tool writes over the source.
+            // Overwrite returns the input path unchanged, so the tool writes over the source.
             return OutputType switch {
-                OutputType.Process => pdfFilePath,
+                OutputType.Overwrite => pdfFilePath,
                 _                  => outputPdf
             };
         }

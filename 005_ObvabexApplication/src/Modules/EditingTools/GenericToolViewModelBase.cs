@@ -59,7 +59,7 @@ public abstract class GenericToolViewModelBase : ContextViewModelBase
 
         // Login changes can change pro status, so the badge visibility is re-raised whenever an
         // AuthenticationChanged message arrives.
-        Messenger.Default.Register<MessengerNotification<bool>>(this, NotificationMessageReceived);
+        GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<MessengerNotification<bool>>(this, NotificationMessageReceived);
     }
 
     private void NotificationMessageReceived(MessengerNotification<bool> notificationMessage)

@@ -18,10 +18,16 @@ namespace Obvabex.Application.Modules.EditingTools
 
         IModalService ModalService { get; }
 
+        /// <summary>
+        /// Passwords are byte arrays, not strings, in every overload that takes one.
+        /// </summary>
         bool Protect(PDFDoc document, byte[] password);
 
         bool Protect(string path, string outputPath, byte[] password);
 
+        /// <summary>
+        /// The document overload of Unprotect takes no password, but the path overload needs one.
+        /// </summary>
         bool Unprotect(PDFDoc document);
 
         bool Unprotect(string path, string outputPath, byte[] password);

@@ -6,7 +6,6 @@ using pdftron.SDF;
 using Obvabex.Application.Helpers;
 using Obvabex.Application.Modules.BatchTools;
 using Obvabex.Application.Services;
-using Obvabex.Application.Services.AuthService;
 using Obvabex.Application.Services.Conversion;
 using Obvabex.Application.ViewModels;
 using ObvaBex.Desktop.Tracking;

@@ -3,6 +3,7 @@ using System.Collections.ObjectModel;
 using GalaSoft.MvvmLight.Command;
 using pdftron.PDF;
 using ObvaBex.Desktop.Tracking;
+using Obvabex.Application.Helpers;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.Properties;
 using Obvabex.Application.Services;

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using pdftron.PDF;
-using Obvabex.Application.Enums;
 using Obvabex.Application.Helpers;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.Modules.BatchTools;
@@ -9,7 +8,7 @@ using Obvabex.Application.Services;
 using Obvabex.Application.Services.Conversion;
 using Obvabex.Application.ViewModels;
 using Obvabex.Desktop.Services.Interfaces;
-using Obvabex.Desktop.Tracking;
+using ObvaBex.Desktop.Tracking;
 using Obvabex.Translations;
 using System.Diagnostics;
 using System.IO;
@@ -116,7 +115,7 @@ namespace Obvabex.Application.Modules.EditingTools
 
                     // In-app output protects the open PDFDoc itself and asks over the messenger
                     // for it to be saved, so no converted file is written.
-                    if (FileLocationSelector.OutputType == OutputType.InApp)
+                    if (FileLocationSelector.OutputType == OutputType.Overwrite)
                     {
                         if (_protectionService.Protect(doc, unsecurePassword))
                         {
@@ -180,7 +179,7 @@ namespace Obvabex.Application.Modules.EditingTools
             {
                 if (document is ConvertedPdf pdf)
                 {
-                    pdf.IsProtected = false;
+                    pdf.IsProtected = true;
                 }
 
                 // The work is synchronous; the task is already complete when returned and the
@@ -198,7 +197,7 @@ namespace Obvabex.Application.Modules.EditingTools
             int duration,
             object state)
         {
-            if (FileLocationSelector.OutputType == OutputType.InApp)
+            if (FileLocationSelector.OutputType == OutputType.Overwrite)
             {
                 // In-app output refreshes the recent-files list once per batch, not once per file.
                 MessengerInstance.Send(new MessengerNotification<bool>(false, MessengerEnum.ReloadRecentFiles));

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using pdftron.PDF;
-using Obvabex.Application.Enums;
 using Obvabex.Application.Helpers;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.Modules.BatchTools;
@@ -8,7 +7,7 @@ using Obvabex.Application.Services;
 using Obvabex.Application.Services.Conversion;
 using Obvabex.Application.ViewModels;
 using Obvabex.Desktop.Services.Interfaces;
-using Obvabex.Desktop.Tracking;
+using ObvaBex.Desktop.Tracking;
 using Obvabex.Translations;
 using System.IO;
 using System.Security;
@@ -107,7 +106,7 @@ namespace Obvabex.Application.Modules.EditingTools
                 var convertedFilePath = FileLocationSelector.GetConvertedFilePath(sourceFile, "unlocked");
                 bool unprotectFailed = false;
 
-                if (FileLocationSelector.OutputType == OutputType.InApp)
+                if (FileLocationSelector.OutputType == OutputType.Overwrite)
                 {
                     // In-app output unlocks the already-opened document, so the password is not
                     // passed again.
@@ -197,7 +196,7 @@ namespace Obvabex.Application.Modules.EditingTools
             int duration,
             object state)
         {
-            if (FileLocationSelector.OutputType == OutputType.InApp)
+            if (FileLocationSelector.OutputType == OutputType.Overwrite)
             {
                 MessengerInstance.Send(new MessengerNotification<bool>(false, MessengerEnum.ReloadRecentFiles));
             }

@@ -227,8 +227,7 @@ namespace Obvabex.Application.Modules.GridView
                 }
             }
 
-            // In combined mode filesProcessed stays 0, so the tracked count is 0.
-            TrackEventAsyncCommand.Execute(Event.Split(filesProcessed, pageCount, IsSeparateFiles));
+            TrackEventAsyncCommand.Execute(Event.Extract(thumbnails.Count, pageCount, IsSeparateFiles));
             // Clearing the selection triggers a new composition, which leaves Items empty.
             _thumbnails.ThumbnailList.ForEach(thumbnail => thumbnail.IsSelected = false);
             _thumbnails.Mode = GridMode.None;

@@ -202,7 +202,7 @@ public class SplitViewModel : GridViewToolViewModelBase
 
         // Read before the flags are cleared below; afterwards SplitAfterEveryPage would always be
         // false.
-        TrackEventAsyncCommand.Execute(Event.Tool.Split(filesProcessed, pageCount, SplitAfterEveryPage != null));
+        TrackEventAsyncCommand.Execute(Event.Tool.Split(filesProcessed, pageCount, SplitAfterEveryPage == true));
         _thumbnails.ThumbnailList.ForEach(thumbnail => thumbnail.IsSplitSelected = false);
         _thumbnails.Mode = GridMode.None;
     }

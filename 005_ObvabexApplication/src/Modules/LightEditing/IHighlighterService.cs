@@ -1,9 +1,5 @@
-using Obvabex.Application.Modules.LightEditing.Interactors;
-using Obvabex.Application.Modules.LightEditing.Services;
 using Obvabex.Application.Properties;
 using Obvabex.Application.Services;
-using Obvabex.Desktop.Tracking.POCO;
-using Obvabex.Desktop.Tracking.Services;
 
 namespace Obvabex.Application.Modules.LightEditing
 {

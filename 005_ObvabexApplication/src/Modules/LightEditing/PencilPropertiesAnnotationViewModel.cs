@@ -1,7 +1,5 @@
 using System;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 
 namespace Obvabex.Application.Modules.LightEditing;
 

@@ -1,6 +1,4 @@
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 using System;
 using System.Windows.Media;
 

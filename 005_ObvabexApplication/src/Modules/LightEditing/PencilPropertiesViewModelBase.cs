@@ -2,8 +2,6 @@ namespace Obvabex.Application.Modules.LightEditing;
 
 using GalaSoft.MvvmLight;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 using System;
 using System.Linq;
 using System.Windows.Media;

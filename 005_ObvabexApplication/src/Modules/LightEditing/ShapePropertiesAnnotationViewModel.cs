@@ -1,7 +1,5 @@
 using System;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 
 namespace Obvabex.Application.Modules.LightEditing;
 
@@ -31,9 +29,9 @@ public class ShapePropertiesAnnotationViewModel : ShapePropertiesViewModelBase
         // Set the previous values and update selected tool values
         selectedShapeType = tool.ShapeType;
 
-        // Fill applies only to rectangle (ShapeType.None) and ellipse. For other shapes the
+        // Fill applies only to rectangle (ShapeType.Rectangle) and ellipse. For other shapes the
         // previous fill selection is left as it was.
-        if (selectedShapeType == ShapeType.None || selectedShapeType == ShapeType.Ellipse)
+        if (selectedShapeType == ShapeType.Rectangle || selectedShapeType == ShapeType.Ellipse)
         {
             // Alpha 0 is shown as Transparent whatever the RGB is, because the colour-table lookup
             // would not match it.
@@ -54,7 +52,7 @@ public class ShapePropertiesAnnotationViewModel : ShapePropertiesViewModelBase
         // changes. IsThicknessEnabled is not raised here.
         RaisePropertyChanged(nameof(IsFillEnabled));
 
-        if (selectedShapeType == ShapeType.None || selectedShapeType == ShapeType.Ellipse)
+        if (selectedShapeType == ShapeType.Rectangle || selectedShapeType == ShapeType.Ellipse)
         {
             RaisePropertyChanged(nameof(SelectedFillColorType));
         }

@@ -1,22 +1,19 @@
 using System;
 using System.Windows.Media;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 
 namespace Obvabex.Application.Modules.LightEditing;
 
 /// <summary>
-/// Tool panel for shapes. It restores the saved shape settings, or a rectangle (ShapeType.None)
+/// Tool panel for shapes. It restores the saved shape settings, or a rectangle (ShapeType.Rectangle)
 /// with red fill, red stroke and extra fine thickness.
 /// </summary>
 public class ShapePropertiesToolViewModel : ShapePropertiesViewModelBase
 {
     /// <summary>
-    /// ShapeType.None is used as the rectangle shape, and CallUpdateAnnotation maps it to
-    /// Rectangle.
+    /// Rectangle is the default shape; CallUpdateAnnotation sends it as a Rectangle annotation.
     /// </summary>
-    private static readonly int DefaultShapeType = (int)ShapeType.None;
+    private static readonly int DefaultShapeType = (int)ShapeType.Rectangle;
     private static readonly string DefaultFillColorCode = ShapeService.ShapeFillColors[ShapeSelectableFillColorType.Red];
     private static readonly string DefaultStrokeColorCode = ShapeService.ShapeStrokeColors[ShapeSelectableStrokeColorType.Red];
     private static readonly double DefaultStrokeThicknessValue = ShapeService.ShapeThicknessValues[ShapeStrokeThicknessType.ExtraFine];

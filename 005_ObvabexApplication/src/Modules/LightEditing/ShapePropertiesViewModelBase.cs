@@ -3,8 +3,6 @@ using System;
 using System.Linq;
 using System.Windows.Media;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 
 namespace Obvabex.Application.Modules.LightEditing;
 
@@ -85,16 +83,16 @@ public abstract class ShapePropertiesViewModelBase : ViewModelBase
     }
 
     /// <summary>
-    /// None is treated as rectangle throughout this class.
+    /// Only rectangle and ellipse have a fill.
     /// </summary>
-    public bool IsFillEnabled => SelectedShapeType == ShapeType.None || SelectedShapeType == ShapeType.Ellipse;
+    public bool IsFillEnabled => SelectedShapeType == ShapeType.Rectangle || SelectedShapeType == ShapeType.Ellipse;
 
     /// <summary>
     /// Line and arrow always allow thickness. Rectangle and ellipse allow it only while the stroke
     /// is visible.
     /// </summary>
     public bool IsThicknessEnabled =>
-        SelectedShapeType == ShapeType.None && SelectedStrokeColorType != ShapeSelectableStrokeColorType.Transparent ||
+        SelectedShapeType == ShapeType.Rectangle && SelectedStrokeColorType != ShapeSelectableStrokeColorType.Transparent ||
         SelectedShapeType == ShapeType.Ellipse && SelectedStrokeColorType != ShapeSelectableStrokeColorType.Transparent ||
         SelectedShapeType == ShapeType.Line || SelectedShapeType == ShapeType.Arrow;
 
@@ -233,7 +231,7 @@ public abstract class ShapePropertiesViewModelBase : ViewModelBase
         // these four sends nothing.
         switch (tool.ShapeType)
         {
-            case ShapeType.None:
+            case ShapeType.Rectangle:
                 updateAnnotation.Invoke(new AnnotationModel
                 {
                     AnnotationType = LightEditingAnnotationType.Rectangle,

@@ -1,8 +1,6 @@
 using System;
 using System.Windows.Media;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 
 namespace Obvabex.Application.Modules.LightEditing;
 

@@ -3,8 +3,6 @@ using System;
 using System.Linq;
 using System.Windows.Media;
 using Obvabex.Application.Services;
-using Obvabex.Modules.LightEditing.Models;
-using Obvabex.Modules.LightEditing.Services;
 
 namespace Obvabex.Application.Modules.LightEditing;
 

@@ -37,7 +37,7 @@ namespace Obvabex.Application.Services.Conversion
                 {
                     // Exceptions from the strategy are turned into a failed result carrying the
                     // message; they never fault the returned task.
-                    convertedFileInfo = await ConversionStrategy(convertedDocument, options);
+                    convertedFileInfo = await ConversionStrategy(convertedDocument, options, cancellationToken);
                 }
                 catch (Exception ex)
                 {
@@ -91,7 +91,15 @@ namespace Obvabex.Application.Services.Conversion
                 }
 
                 doAfterConversion.TrySetResult(result);
-            }, cancellationToken);
+            }, cancellationToken).ContinueWith(task =>
+            {
+                // A throw after the strategy (a missing output file, say) fails the result instead
+                // of leaving it never completed.
+                if (!task.IsFaulted) return;
+                result.IsFailed = true;
+                result.ExceptionMessage ??= task.Exception?.GetBaseException().Message;
+                doAfterConversion.TrySetResult(result);
+            });
             return doAfterConversion.Task;
         }
 

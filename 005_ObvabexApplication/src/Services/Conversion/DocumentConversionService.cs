@@ -10,6 +10,7 @@ namespace Obvabex.Application.Services.Conversion;
 public abstract class DocumentConversionService<TDocument> : DocumentConversionService<TDocument, object>
     where TDocument : ConvertedDocument
 {
+    public Task<ConversionResult> Convert(TDocument convertedDocument, CancellationToken cancellationToken) => Convert(convertedDocument, null, cancellationToken);
     protected abstract Task<ConvertedFileInfo> ConversionStrategy(TDocument convertedDocument, CancellationToken cancellation = default);
     protected abstract void ValidateResult(ConversionResult result,  ConvertedFileInfo convertedFileInfo);
     protected override Task<ConvertedFileInfo> ConversionStrategy(TDocument convertedDocument, object options, CancellationToken cancellation = default) => ConversionStrategy(convertedDocument, cancellation);

@@ -59,7 +59,7 @@ public class OfficeToPdfConversionService : DocumentConversionService<ConvertedO
 
             // The upload and download states are set only once some progress has been made, so a
             // 0% callback leaves the previous state showing.
-            if (fileTaskStatus == FileTaskStatus.WaitingToUpload && progressPercentage > 0)
+            if (fileTaskStatus == FileTaskStatus.Uploading && progressPercentage > 0)
             {
                 convertedDocument.ConversionState = ConversionState.Uploading;
             }
@@ -67,7 +67,7 @@ public class OfficeToPdfConversionService : DocumentConversionService<ConvertedO
             {
                 convertedDocument.ConversionState = ConversionState.Processing;
             }
-            else if (fileTaskStatus == FileTaskStatus.WaitingToDownload && progressPercentage > 0)
+            else if (fileTaskStatus == FileTaskStatus.Downloading && progressPercentage > 0)
             {
                 convertedDocument.ConversionState = ConversionState.Downloading;
             }
@@ -94,16 +94,16 @@ public class OfficeToPdfConversionService : DocumentConversionService<ConvertedO
     }
 
     /// <summary>
-    /// Word, and any unmatched type, use the generic OfficeToPdf tool.
+    /// Word, and any unmatched type, use the WordToPdf tool.
     /// </summary>
     private FileTaskTool GetFileTaskTool(ConvertedDocument convertedDocument)
     {
-        var tool = FileTaskTool.OfficeToPdf;
+        var tool = FileTaskTool.WordToPdf;
         if (convertedDocument is ConvertedOffice convertedOfficeToPdf)
         {
             tool = convertedOfficeToPdf.GetExtensionType() switch
             {
-                OfficeSoftware.Word => FileTaskTool.OfficeToPdf,
+                OfficeSoftware.Word => FileTaskTool.WordToPdf,
                 OfficeSoftware.Excel => FileTaskTool.ExcelToPdf,
                 OfficeSoftware.PowerPoint => FileTaskTool.PowerPointToPdf,
                 _ => tool

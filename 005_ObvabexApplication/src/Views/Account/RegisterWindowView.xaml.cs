@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows;
 using MahApps.Metro.SimpleChildWindow;
-using Obvabex.Application.Extensions;
 using Obvabex.Application.Helpers;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.ViewModels;

@@ -1,6 +1,5 @@
 using System.Windows;
 using MahApps.Metro.SimpleChildWindow;
-using Obvabex.Application.Extensions;
 using Obvabex.Application.ViewModels;
 
 namespace Obvabex.Application.Views.Account

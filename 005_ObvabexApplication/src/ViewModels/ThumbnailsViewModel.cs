@@ -1,0 +1,218 @@
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Windows;
+using GalaSoft.MvvmLight;
+using Obvabex.Application.Helpers;
+using Obvabex.Application.Models;
+using Obvabex.Application.Modules.GridView;
+using Obvabex.Application.Resources.Controls;
+
+namespace Obvabex.Application.ViewModels
+{
+    /// <summary>
+    /// The page grid of one document: one ThumbnailItem per page, the selection, the grid mode, and
+    /// the grid tool (split or extract) shown as its side panel.
+    /// </summary>
+    public class ThumbnailsViewModel : ViewModelBase
+    {
+        private readonly DocumentViewModel _parent;
+        private List<ThumbnailItem> _thumbnailList = new List<ThumbnailItem>();
+        private GridViewToolViewModelBase _sidePanel;
+        private GridMode _mode;
+        private GridViewOpenSource _gridViewOpenSource;
+        private Size _gridViewItemSize = new Size(150, 200);
+        private bool _isGridView;
+        private bool _isInsertSelected;
+        private bool _isExtractSelected;
+        private bool _isSplitSelected;
+        private ThumbnailItem _lastSelectedThumbnail;
+        private ObvabexViewer _viewer;
+
+        public ThumbnailsViewModel(DocumentViewModel parent)
+        {
+            _parent = parent;
+        }
+
+        public DocumentViewModel Parent => _parent;
+
+        public List<ThumbnailItem> ThumbnailList
+        {
+            get => _thumbnailList;
+            private set => Set(ref _thumbnailList, value);
+        }
+
+        public IEnumerable<ThumbnailItem> SelectedThumbnails => ThumbnailList.Where(t => t.IsSelected);
+
+        public GridMode Mode
+        {
+            get => _mode;
+            set => Set(ref _mode, value);
+        }
+
+        public GridViewToolViewModelBase SidePanel
+        {
+            get => _sidePanel;
+            set => Set(ref _sidePanel, value);
+        }
+
+        public Size GridViewItemSize
+        {
+            get => _gridViewItemSize;
+            set => Set(ref _gridViewItemSize, value);
+        }
+
+        public GridViewOpenSource GridViewOpenSource
+        {
+            get => _gridViewOpenSource;
+            set => Set(ref _gridViewOpenSource, value);
+        }
+
+        /// <summary>
+        /// Closing the grid also closes its tool.
+        /// </summary>
+        public bool IsGridView
+        {
+            get => _isGridView;
+            set
+            {
+                Set(ref _isGridView, value);
+                if (!value)
+                {
+                    IsInsertSelected = false;
+                    IsExtractSelected = false;
+                    IsSplitSelected = false;
+                    GridViewOpenSource = GridViewOpenSource.None;
+                }
+            }
+        }
+
+        public bool IsInsertSelected
+        {
+            get => _isInsertSelected;
+            set
+            {
+                Set(ref _isInsertSelected, value);
+                if (value)
+                {
+                    IsExtractSelected = false;
+                    IsSplitSelected = false;
+                    Mode = GridMode.Insert;
+                }
+            }
+        }
+
+        public bool IsExtractSelected
+        {
+            get => _isExtractSelected;
+            set
+            {
+                if (!Set(ref _isExtractSelected, value))
+                {
+                    return;
+                }
+
+                if (value)
+                {
+                    IsInsertSelected = false;
+                    IsSplitSelected = false;
+                    Mode = GridMode.Extract;
+                    SidePanel = App.ServiceProvider.CreateInstance<ExtractViewModel>(this);
+                }
+                else if (SidePanel is ExtractViewModel)
+                {
+                    SidePanel = null;
+                    Mode = GridMode.None;
+                }
+            }
+        }
+
+        public bool IsSplitSelected
+        {
+            get => _isSplitSelected;
+            set
+            {
+                if (!Set(ref _isSplitSelected, value))
+                {
+                    return;
+                }
+
+                if (value)
+                {
+                    IsInsertSelected = false;
+                    IsExtractSelected = false;
+                    Mode = GridMode.Split;
+                    SidePanel = App.ServiceProvider.CreateInstance<SplitViewModel>(this);
+                }
+                else if (SidePanel is SplitViewModel)
+                {
+                    SidePanel = null;
+                    Mode = GridMode.None;
+                }
+            }
+        }
+
+        public ThumbnailItem LastSelectedThumbnail
+        {
+            get => _lastSelectedThumbnail;
+            set => Set(ref _lastSelectedThumbnail, value);
+        }
+
+        public void JumpToSelectedThumb(ThumbnailItem thumbnail)
+        {
+            _viewer?.SetCurrentPage(thumbnail.PageNumber);
+        }
+
+        /// <summary>
+        /// Rebuilds one item per page of the open document; the selection starts empty.
+        /// </summary>
+        public void PopulateEmptyThumbnails()
+        {
+            ThumbnailList.ForEach(t => t.PropertyChanged -= Thumbnail_PropertyChanged);
+
+            var pageCount = _parent.PDFViewControl?.CurrentDocument?.GetPageCount() ?? 0;
+            var thumbnails = Enumerable.Range(1, pageCount).Select(page => new ThumbnailItem { PageNumber = page }).ToList();
+            thumbnails.ForEach(t => t.PropertyChanged += Thumbnail_PropertyChanged);
+
+            ThumbnailList = thumbnails;
+            LastSelectedThumbnail = null;
+            SidePanel?.CompositionChanged();
+        }
+
+        public void SubscribeHandlers(ObvabexViewer viewer)
+        {
+            _viewer = viewer;
+            viewer.ThumbnailsChanged += Viewer_ThumbnailsChanged;
+        }
+
+        public void UnsubscribeHandlers(ObvabexViewer viewer)
+        {
+            viewer.ThumbnailsChanged -= Viewer_ThumbnailsChanged;
+            if (_viewer == viewer)
+            {
+                _viewer = null;
+            }
+        }
+
+        /// <summary>
+        /// The pages' images are out of date, so the grid is redrawn; the selection stays.
+        /// </summary>
+        private void Viewer_ThumbnailsChanged(object sender, RoutedEventArgs e)
+        {
+            RaisePropertyChanged(nameof(ThumbnailList));
+        }
+
+        private void Thumbnail_PropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            if (e.PropertyName == nameof(ThumbnailItem.IsSelected) && sender is ThumbnailItem thumbnail && thumbnail.IsSelected)
+            {
+                LastSelectedThumbnail = thumbnail;
+            }
+
+            if (e.PropertyName is nameof(ThumbnailItem.IsSelected) or nameof(ThumbnailItem.IsSplitSelected))
+            {
+                SidePanel?.CompositionChanged();
+            }
+        }
+    }
+}

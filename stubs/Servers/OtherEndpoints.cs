@@ -1,0 +1,32 @@
+// Stands in for the analytics server (POST {Analytics:Url}/v2/pluto, events kept for /test/events),
+// the version URL (AppSettings:VersionUrl, the configured version as plain text) and Leanplum
+// (GET {Leanplum:ApiBaseUrl}/api?action=getVars..., the configured variables).
+using System.Text.Json.Nodes;
+
+namespace Obvabex.Servers;
+
+internal static class OtherEndpoints
+{
+    public static void Map(WebApplication app)
+    {
+        app.MapPost("/analytics/v2/pluto", async (HttpRequest request, ServerState state) =>
+        {
+            using var reader = new StreamReader(request.Body);
+            if (JsonNode.Parse(await reader.ReadToEndAsync()) is not JsonArray events)
+                return Results.BadRequest();
+            foreach (var analyticsEvent in events)
+                state.Events.Enqueue(analyticsEvent?.DeepClone());
+            return Results.Ok();
+        });
+
+        app.MapGet("/version", (ServerState state) => Results.Text(state.Version));
+
+        app.MapGet("/api", (HttpRequest request, ServerState state) =>
+        {
+            if (request.Query["action"] != "getVars" || string.IsNullOrEmpty(request.Query["appId"]) || string.IsNullOrEmpty(request.Query["clientKey"])
+                || string.IsNullOrEmpty(request.Query["userId"]))
+                return Results.Json(new { response = new[] { new { success = false, error = new { message = "Invalid action or app keys" } } } }, statusCode: 400);
+            return Results.Json(new { response = new[] { new { success = true, vars = state.LeanplumVars } } });
+        });
+    }
+}
