@@ -12,7 +12,7 @@ public class DocumentStorageService : IDocumentStorageService
 {
     private const string WelcomeFileName = "Welcome.pdf";
 
-    private static string DocumentsFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Obvabex");
+    private static string DocumentsFolder => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.Create), "Obvabex");
 
     /// <summary>
     /// local gives the shipped file, otherwise the user's copy.

@@ -1,4 +1,5 @@
 using Obvabex.Application.Services.Conversion;
+using Obvabex.Application.Models;
 using Obvabex.Application.Services.OfficeToPdfConversion.Interfaces;
 using Obvabex.Desktop.Services;
 using Obvabex.Desktop.Services.Interfaces;
