@@ -24,7 +24,7 @@ public class AsyncCommand : IAsyncCommand
 
     public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
 
-    public Task ExecuteAsync() => _execute();
+    public async Task ExecuteAsync() => await _execute().ConfigureAwait(_continueOnCapturedContext);
 
     public void Execute(object parameter) => ExecuteAsync().SafeFireAndForget(_onException, _continueOnCapturedContext);
 

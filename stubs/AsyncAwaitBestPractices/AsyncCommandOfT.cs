@@ -23,7 +23,7 @@ public class AsyncCommand<T> : IAsyncCommand<T>
 
     public bool CanExecute(object parameter) => _canExecute?.Invoke(parameter) ?? true;
 
-    public Task ExecuteAsync(T parameter) => _execute(parameter);
+    public async Task ExecuteAsync(T parameter) => await _execute(parameter).ConfigureAwait(_continueOnCapturedContext);
 
     public void Execute(object parameter) => ExecuteAsync(parameter is T value ? value : default).SafeFireAndForget(_onException, _continueOnCapturedContext);
 

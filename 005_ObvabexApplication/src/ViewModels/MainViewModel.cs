@@ -84,6 +84,7 @@ namespace Obvabex.Application.ViewModels
             OpenStringLinkCommand = new RelayCommand<string>(OpenLink);
             OpenSendFeedBackWindowCommand = new RelayCommand<string>(OpenFeedbackWindow);
             OpenAboutCommand = new RelayCommand<string>(OpenAbout);
+            CloseAboutCommand = new RelayCommand(() => MessengerInstance.Send(new MessengerNotification(this, MessengerEnum.CloseChildWindow)));
             OpenLanguageSelectorWindowCommand = new RelayCommand<string>(OpenLanguageSelectorWindow);
             OpenLoginModalCommand = new RelayCommand(OpenLoginModal);
             OpenRegisterModalCommand = new RelayCommand(OpenRegisterModal);

@@ -182,16 +182,23 @@ namespace Obvabex.Application.ViewModels
         public void SubscribeHandlers(ObvabexViewer viewer)
         {
             _viewer = viewer;
+            viewer.OnSetDoc += Viewer_OnSetDoc;
             viewer.ThumbnailsChanged += Viewer_ThumbnailsChanged;
         }
 
         public void UnsubscribeHandlers(ObvabexViewer viewer)
         {
+            viewer.OnSetDoc -= Viewer_OnSetDoc;
             viewer.ThumbnailsChanged -= Viewer_ThumbnailsChanged;
             if (_viewer == viewer)
             {
                 _viewer = null;
             }
+        }
+
+        private void Viewer_OnSetDoc(pdftron.PDF.PDFViewWPF viewer)
+        {
+            PopulateEmptyThumbnails();
         }
 
         /// <summary>

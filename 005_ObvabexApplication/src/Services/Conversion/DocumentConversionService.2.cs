@@ -49,9 +49,9 @@ namespace Obvabex.Application.Services.Conversion
                     return;
                 }
 
-                // When cancellation was requested, the cancel callback owns completion, so no
-                // sizes are measured and no success is reported.
-                if (cancellationToken.IsCancellationRequested) return;
+                // When cancellation was requested, no sizes are measured and no success is
+                // reported; the result completes as cancelled unless the callback already did.
+                if (cancellationToken.IsCancellationRequested) { doAfterConversion.TrySetResult(result); return; }
                 stopwatch.Stop();
                 result.ElapsedMilliseconds = (int)stopwatch.ElapsedMilliseconds;
                 ValidateResult(result, options, convertedFileInfo);

@@ -1,0 +1,55 @@
+using GalaSoft.MvvmLight.Messaging;
+using Microsoft.Extensions.DependencyInjection;
+using ObvaBex.Desktop.Auth.Models;
+using Obvabex.Application.Messenger;
+using Obvabex.Application.Services;
+using Xunit;
+
+namespace Obvabex.Tests.App;
+
+[Collection("Servers")]
+public class SessionTests : IDisposable {
+    private readonly ServerFixture _servers;
+    private readonly ServiceProvider _provider;
+    private readonly List<MessengerNotification<bool>> _authenticationChanges = new();
+
+    public SessionTests(ServerFixture servers) {
+        _servers = servers;
+        _provider = AppServices.Create(servers.Configuration);
+        Messenger.Default.Register<MessengerNotification<bool>>(this, m => {
+            if (m.Type == MessengerEnum.AuthenticationChanged)
+                _authenticationChanges.Add(m);
+        });
+    }
+
+    public void Dispose() {
+        Messenger.Default.Unregister(this);
+        _provider.Dispose();
+    }
+
+    /// <summary>
+    /// As App.CheckAuthState at start: an anonymous user until someone signs in.
+    /// </summary>
+    private static void InstallPrincipal() =>
+        Thread.CurrentPrincipal = new UserPrincipal { Identity = new AnonymousIdentity() };
+
+    [Fact]
+    public void SignedInUser_ComesFromThePrincipal_ProOnlyWithASubscription() {
+        InstallPrincipal();
+        var session = _provider.GetRequiredService<ISessionService>();
+        Assert.False(session.IsAuthenticated);
+        Assert.True(session.IsAnonymous);
+
+        // As ProService.Authenticate does after a sign-in.
+        ((UserPrincipal)Thread.CurrentPrincipal).Identity = new UserIdentity(new LocalUser("42", "sam@example.com", SubscriptionStatus.Canceled, true));
+        session.RaiseAuthenticationStatusChanged();
+
+        Assert.True(session.IsAuthenticated);
+        Assert.Equal(("42", "sam@example.com", "S", true), (session.UserId, session.Email, session.ProfileLetter, session.EmailVerified));
+        Assert.False(session.IsProUser);
+        Assert.True(Assert.Single(_authenticationChanges).Content);
+
+        ((UserPrincipal)Thread.CurrentPrincipal).Identity = new UserIdentity(new LocalUser("42", "sam@example.com", SubscriptionStatus.InTrial, true));
+        Assert.True(session.IsProUser);
+    }
+}
