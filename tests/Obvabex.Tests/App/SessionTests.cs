@@ -3,6 +3,7 @@ using Microsoft.Extensions.DependencyInjection;
 using ObvaBex.Desktop.Auth.Models;
 using Obvabex.Application.Messenger;
 using Obvabex.Application.Services;
+using Obvabex.Tests.Auth;
 using Xunit;
 
 namespace Obvabex.Tests.App;
@@ -51,5 +52,27 @@ public class SessionTests : IDisposable {
 
         ((UserPrincipal)Thread.CurrentPrincipal).Identity = new UserIdentity(new LocalUser("42", "sam@example.com", SubscriptionStatus.InTrial, true));
         Assert.True(session.IsProUser);
+    }
+
+    [Fact]
+    public async Task RefreshRefusedByTheServer_LogsTheUserOut_AndTellsTheApp() {
+        InstallPrincipal();
+        var auth = new AuthApp(_servers);
+        var session = ActivatorUtilities.CreateInstance<SessionService>(_provider, auth.Authentication, auth.Pro);
+        var email = AuthApp.NewUsername();
+        await _servers.SetUserAsync(email, new { password = "secret123", app_metadata = new { signed_up = true } });
+        await auth.Authentication.LoginWithPasswordAsync(email, "secret123");
+        Assert.True(session.IsProUser);
+        using (var client = new HttpClient()) {
+            var revoke = _servers.Configuration["AuthenticationV3:BaseUrl"].TrimEnd('/') + _servers.Configuration["AuthenticationV3:RevokeEndpoint"];
+            var content = new FormUrlEncodedContent(new Dictionary<string, string> { ["token"] = auth.Tokens.GetLocalToken().RefreshToken });
+            (await client.PostAsync(revoke, content)).EnsureSuccessStatusCode();
+        }
+
+        await session.UpdateAuthenticationStateAsync();
+
+        Assert.False(session.IsAuthenticated);
+        Assert.False(session.IsProUser);
+        Assert.False(Assert.Single(_authenticationChanges).Content);
     }
 }
