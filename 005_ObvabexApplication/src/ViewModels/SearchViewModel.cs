@@ -389,7 +389,7 @@ namespace Obvabex.Application.ViewModels
             {
                 // Falls back to finding the button by name when the panel is hidden before it was
                 // ever toggled, such as when the document closes.
-                _searchPanelToggleButton = System.Windows.Application.Current.MainWindow.FindChildByName<ToggleButton>("SearchPanelToggleButton");
+                _searchPanelToggleButton = System.Windows.Application.Current.MainWindow.FindChildByName<ToggleButton>("SearchBtn");
             }
             if (_searchPanelToggleButton == null)
             {
