@@ -108,9 +108,14 @@ public class TrackingTests : IDisposable {
 
         logger.LogInformation("just information");
         logger.LogError(new InvalidOperationException("broken"), "failed");
-        await Task.Delay(1500);
-
+        // The crash is posted without being awaited.
         var sent = await SentEventsAsync();
+        for (var i = 0; i < 50 && sent.Count == 0; i++) {
+            await Task.Delay(100);
+            sent = await SentEventsAsync();
+        }
+        await Task.Delay(200);
+        sent = await SentEventsAsync();
         var crash = Assert.Single(sent);
         Assert.Equal("desktop.app.crashed", (string)crash["event"]);
         Assert.Equal("broken", (string)crash["custom_string3"]);
