@@ -2485,7 +2485,7 @@ namespace Obvabex.Translations {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Contact Support..
+        ///   Looks up a localized string similar to http://127.0.0.1:5080/support.
         /// </summary>
         public static string Link_ContactSupport {
             get {
@@ -2512,7 +2512,7 @@ namespace Obvabex.Translations {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Download Update.
+        ///   Looks up a localized string similar to http://127.0.0.1:5080/download.
         /// </summary>
         public static string Link_DownloadUpdate {
             get {
@@ -2530,7 +2530,7 @@ namespace Obvabex.Translations {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Licenses.
+        ///   Looks up a localized string similar to http://127.0.0.1:5080/licenses.
         /// </summary>
         public static string Link_Licenses {
             get {
@@ -2548,7 +2548,7 @@ namespace Obvabex.Translations {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Privacy Policy.
+        ///   Looks up a localized string similar to http://127.0.0.1:5080/privacy.
         /// </summary>
         public static string Link_PrivacyPolicy {
             get {
@@ -2566,7 +2566,7 @@ namespace Obvabex.Translations {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Terms.
+        ///   Looks up a localized string similar to http://127.0.0.1:5080/terms.
         /// </summary>
         public static string Link_Terms {
             get {
@@ -2584,7 +2584,7 @@ namespace Obvabex.Translations {
         }
         
         /// <summary>
-        ///   Looks up a localized string similar to Website.
+        ///   Looks up a localized string similar to http://127.0.0.1:5080/.
         /// </summary>
         public static string Link_Website {
             get {

@@ -1,5 +1,5 @@
 // Stands in for every outside server that the program calls (sign-in, account service, geo-IP,
-// analytics, the file-task conversion API, the version URL, Leanplum, feedback): one small local
+// analytics, the file-task conversion API, the version URL, Leanplum, feedback, the website): one small local
 // web program, state in memory. Start: dotnet run --project stubs/Servers -- --urls http://127.0.0.1:5080
 namespace Obvabex.Servers;
 

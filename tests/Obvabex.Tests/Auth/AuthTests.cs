@@ -148,13 +148,16 @@ public class AuthTests : IDisposable {
     }
 
     [Fact]
-    public async Task GetAppLink_BuildsTheWebsiteLink_WithTheAccessToken() {
-        Assert.Equal(Resource.Link_Website + "handle-apps#a=legal", await _app.Authentication.GetAppLink(AppLinkAction.Legal));
-
+    public async Task GetPaymentAppLink_AddressesTheWebsitePage_WithTheTokenAndTheReturnAddress() {
         await _app.Authentication.SignUpAsync(AuthApp.NewUsername(), Password);
-        var link = await _app.Authentication.GetAppLink(AppLinkAction.ShowBillingSubscription);
 
-        Assert.Equal(Resource.Link_Website + "handle-apps#a=show-billing-subscription&at=" + _app.Tokens.GetLocalToken().AccessToken, link);
+        var link = await _app.Authentication.GetPaymentAppLink("http://127.0.0.1:44350/");
+
+        Assert.Equal("http://127.0.0.1:5080/handle-apps", link.GetLeftPart(UriPartial.Path));
+        Assert.StartsWith(Resource.Link_Website + "handle-apps#a=payment&at=" + _app.Tokens.GetLocalToken().AccessToken + "&", link.AbsoluteUri);
+        Assert.EndsWith("&ru=" + Convert.ToBase64String("http://127.0.0.1:44350/"u8.ToArray()), link.AbsoluteUri);
+        using var client = new HttpClient();
+        Assert.Contains("location.hash", await client.GetStringAsync(_app.Server.BaseUrl + link.AbsolutePath));
     }
 
     [Fact]
