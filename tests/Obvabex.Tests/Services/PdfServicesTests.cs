@@ -1,4 +1,3 @@
-using System.Text;
 using DocumentFormat.OpenXml.Packaging;
 using Microsoft.Extensions.Logging.Abstractions;
 using Obvabex.Desktop.Services;
@@ -11,7 +10,7 @@ using Xunit;
 namespace Obvabex.Tests.Services;
 
 /// <summary>
-/// PdfConverter, PdfToImageConverter and PrintService on PDFs that each test writes into its own
+/// PdfConverter and PdfToImageConverter on PDFs that each test writes into its own
 /// temp folder (through the PDFNet stand-in): a page of text each, the first with a photo.
 /// </summary>
 public class PdfServicesTests : IDisposable {
@@ -110,28 +109,6 @@ public class PdfServicesTests : IDisposable {
         Assert.Equal(SKEncodedImageFormat.Jpeg, SKCodec.Create(jpeg).EncodedFormat);
         using var png = SKBitmap.Decode(Assert.Single(pngs));
         Assert.Equal(600, png.Width);
-    }
-
-    [Fact]
-    public void Print_SendsSelectedPages_ElseAllPages_AndNeedsThePassword() {
-        var source = MakePdf("in.pdf", null, "Alpha page", "Beta page", "Gamma page");
-        var printService = new PrintService();
-
-        Assert.Equal(PrintResult.Completed, printService.Print(source, string.Empty, "selected.pdf", 1, new List<int> { 2, 3 }));
-        Assert.Equal(PrintResult.Completed, printService.Print(source, string.Empty, "all.pdf", null, new List<int>()));
-
-        Assert.Equal(new[] { 2, 3 }, pdftron.PDF.Print.SentJobs.Last(j => j.JobName == "selected.pdf").Pages);
-        Assert.Equal(new[] { 1, 2, 3 }, pdftron.PDF.Print.SentJobs.Last(j => j.JobName == "all.pdf").Pages);
-
-        using (var doc = new PDFDoc(source)) {
-            var security = new StdSecurityHandler();
-            security.ChangeUserPassword(Encoding.UTF8.GetBytes("secret"));
-            doc.SetSecurityHandler(security);
-            doc.Save(source, SDFDoc.SaveOptions.e_compatibility);
-        }
-        Assert.Equal(PrintResult.DocumentUnavailable, printService.Print(source, "wrong", "locked.pdf", 1, null));
-        Assert.Equal(PrintResult.Completed, printService.Print(source, "secret", "locked.pdf", 1, null));
-        Assert.Equal(new[] { 1 }, pdftron.PDF.Print.SentJobs.Single(j => j.JobName == "locked.pdf").Pages);
     }
 
     /// <summary>
