@@ -29,6 +29,7 @@ namespace Obvabex.Application.Modules.Surveys
             _tool = tool;
             _close = close;
             _feedbackService = feedbackService;
+            Properties.Settings.Default.CesLastAsked = DateTime.Now;
 
             RateCommand = new RelayCommand<int>(Rate);
             SendCommand = new RelayCommand(async () => await SendAsync());

@@ -4,6 +4,7 @@ using Microsoft.Extensions.Logging.Abstractions;
 using Microsoft.Extensions.Options;
 using Obvabex.Application.Helpers;
 using Obvabex.Application.Modules.Surveys;
+using Obvabex.Application.Properties;
 using Obvabex.Application.Services;
 using ObvaBex.Desktop.Extensions;
 using ObvaBex.Desktop.Tracking;
@@ -40,6 +41,17 @@ public class CesViewModelTests {
         var bodies = (await _server.GetFeedbackAsync()).Select(b => JsonNode.Parse(b)!).ToList();
         Assert.Contains(bodies, b => (string)b["type"] == "rating" && (string)b["tool"] == "compress" && (int)b["rating"] == 4 && (string)b["comment"] == "quick and easy");
         Assert.True(closed);
+    }
+
+    [Fact]
+    public void AfterOneAsk_ASecondToolDoesNotAskTheSameDay() {
+        var settings = Settings.Default;
+        settings.CesLastAsked = DateTime.MinValue;
+
+        new CesViewModel(SidePanelType.BatchMerge, () => { }, null, new AnonymousSession(), new RecordingTracking(), null);
+
+        // GenericToolViewModelBase.CloseToolOrAskCes, which needs WPF, asks again only this many days after.
+        Assert.True(settings.CesLastAsked.DaysElapsedUntilToday() < settings.CesDayLimit);
     }
 
     private sealed class RecordingTracking : ITrackingService {
