@@ -564,8 +564,10 @@ namespace Obvabex.Application.ViewModels
 
                     if (vm != null)
                     {
+                        // A tab whose view is not built yet (not shown since it was opened) still
+                        // holds its file in NewDocumentToOpen.
                         currentDocument = vm.Tabs.OfType<DocumentViewModel>().FirstOrDefault(x =>
-                            string.Equals(x.CurrentOpenedDocument.FilePath, filePath, StringComparison.OrdinalIgnoreCase));
+                            string.Equals((x.CurrentOpenedDocument ?? x.NewDocumentToOpen).FilePath, filePath, StringComparison.OrdinalIgnoreCase));
 
                         if (currentDocument != null) break;
                     }

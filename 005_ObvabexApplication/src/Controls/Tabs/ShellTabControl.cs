@@ -192,12 +192,15 @@ public class ShellTabControl : TabControl
             return false;
         }
 
-        cursor = new Point(point.X, point.Y);
         var handle = new WindowInteropHelper(window).Handle;
         if (handle == IntPtr.Zero || !GetWindowRect(handle, out var rect))
         {
             return false;
         }
+
+        // GetCursorPos gives device pixels; the position handed on is compared with window bounds
+        // in device-independent units, so it is converted here, once.
+        cursor = PresentationSource.FromVisual(window).CompositionTarget.TransformFromDevice.Transform(new Point(point.X, point.Y));
 
         return point.X < rect.Left || point.X > rect.Right || point.Y < rect.Top || point.Y > rect.Bottom;
     }
