@@ -1,3 +1,4 @@
+using System.Windows.Media;
 using GalaSoft.MvvmLight;
 
 namespace Obvabex.Application.Models
@@ -10,8 +11,25 @@ namespace Obvabex.Application.Models
         private bool _isSelected;
         private bool _isSplitSelected;
         private bool _isInsert;
+        private bool _isCurrentPage;
+        private ImageSource _picture;
 
         public int PageNumber { get; set; }
+
+        /// <summary>
+        /// The page's picture that the viewer generated; null until it arrives.
+        /// </summary>
+        public ImageSource Picture
+        {
+            get => _picture;
+            set => Set(ref _picture, value);
+        }
+
+        public bool IsCurrentPage
+        {
+            get => _isCurrentPage;
+            set => Set(ref _isCurrentPage, value);
+        }
 
         public bool IsSelected
         {

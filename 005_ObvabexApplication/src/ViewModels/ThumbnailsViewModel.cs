@@ -2,8 +2,11 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using GalaSoft.MvvmLight;
 using Obvabex.Application.Helpers;
+using Obvabex.Application.Messenger;
 using Obvabex.Application.Models;
 using Obvabex.Application.Modules.GridView;
 using Obvabex.Application.Resources.Controls;
@@ -32,6 +35,7 @@ namespace Obvabex.Application.ViewModels
         public ThumbnailsViewModel(DocumentViewModel parent)
         {
             _parent = parent;
+            MessengerInstance.Register<MessengerNotification>(this, NotificationReceived);
         }
 
         public DocumentViewModel Parent => _parent;
@@ -177,6 +181,8 @@ namespace Obvabex.Application.ViewModels
             ThumbnailList = thumbnails;
             LastSelectedThumbnail = null;
             SidePanel?.CompositionChanged();
+            // The new items have no pictures yet, so every index is let go and asked for again.
+            _viewer?.ClearVisibleThumbnails();
         }
 
         public void SubscribeHandlers(ObvabexViewer viewer)
@@ -184,12 +190,16 @@ namespace Obvabex.Application.ViewModels
             _viewer = viewer;
             viewer.OnSetDoc += Viewer_OnSetDoc;
             viewer.ThumbnailsChanged += Viewer_ThumbnailsChanged;
+            viewer.AnnotationsChanged += Viewer_AnnotationsChanged;
+            viewer.OnThumbnailGenerated += Viewer_OnThumbnailGenerated;
         }
 
         public void UnsubscribeHandlers(ObvabexViewer viewer)
         {
             viewer.OnSetDoc -= Viewer_OnSetDoc;
             viewer.ThumbnailsChanged -= Viewer_ThumbnailsChanged;
+            viewer.AnnotationsChanged -= Viewer_AnnotationsChanged;
+            viewer.OnThumbnailGenerated -= Viewer_OnThumbnailGenerated;
             if (_viewer == viewer)
             {
                 _viewer = null;
@@ -202,11 +212,58 @@ namespace Obvabex.Application.ViewModels
         }
 
         /// <summary>
-        /// The pages' images are out of date, so the grid is redrawn; the selection stays.
+        /// The pages' images are out of date, so they are asked for again; the selection stays.
         /// </summary>
         private void Viewer_ThumbnailsChanged(object sender, RoutedEventArgs e)
         {
-            RaisePropertyChanged(nameof(ThumbnailList));
+            RefreshThumbnails();
+        }
+
+        /// <summary>
+        /// The viewer let go of the changed page's index, so that page's picture is asked for again.
+        /// </summary>
+        private void Viewer_AnnotationsChanged(object sender, AnnotationsChangedEventArgs e)
+        {
+            RefreshThumbnails();
+        }
+
+        private void Viewer_OnThumbnailGenerated(int pageNumber, byte[] thumb, int w, int h)
+        {
+            var thumbnail = ThumbnailList.FirstOrDefault(t => t.PageNumber == pageNumber);
+            if (thumbnail != null)
+            {
+                thumbnail.Picture = BitmapSource.Create(w, h, 96, 96, PixelFormats.Bgra32, null, thumb, w * 4);
+            }
+        }
+
+        private void NotificationReceived(MessengerNotification notificationMessage)
+        {
+            if (notificationMessage.Sender == _parent && notificationMessage.Type == MessengerEnum.UpdateThumbnails)
+            {
+                RefreshThumbnails();
+            }
+        }
+
+        /// <summary>
+        /// Marks the current page's thumbnail and asks the viewer for each page's picture whose index
+        /// it does not hold, recording the index so that each is asked for once.
+        /// </summary>
+        private void RefreshThumbnails()
+        {
+            if (_viewer == null)
+            {
+                return;
+            }
+
+            foreach (var thumbnail in ThumbnailList)
+            {
+                thumbnail.IsCurrentPage = thumbnail.PageNumber == _viewer.CurrentPageNumber;
+                if (!_viewer.VisibleThumbnailIndexes.Contains(thumbnail.PageNumber - 1))
+                {
+                    _viewer.VisibleThumbnailIndexes.Add(thumbnail.PageNumber - 1);
+                    _viewer.GetThumbAsync(thumbnail.PageNumber);
+                }
+            }
         }
 
         private void Thumbnail_PropertyChanged(object sender, PropertyChangedEventArgs e)

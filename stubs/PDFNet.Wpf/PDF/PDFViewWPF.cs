@@ -1,11 +1,13 @@
 // Stands in for pdftron.PDF.PDFViewWPF, the pdftron WPF viewer control. No renderer is rebuilt: the
 // control lays out one sheet per page (PagePlaceholder) at the page's size and zoom, fills the sheets
 // in view with the page pictures that PDFDraw renders, and keeps the document, current page, zoom,
-// view modes, scroll position and search selection that the program reads and sets.
+// view modes, scroll position and search selection that the program reads and sets. Thumbnails
+// are small PDFDraw pictures of single pages, drawn one at a time on request.
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
+using System.Windows.Media.Imaging;
 using pdftron.PDF.Controls;
 using WpfRect = System.Windows.Rect;
 
@@ -40,8 +42,16 @@ public class PDFViewWPF : ContentControl, IDisposable
     private bool _pageFromScroll;
     private bool _highlightFields;
     private Selection _selection;
+    private readonly SemaphoreSlim _thumbGate = new(1);
+    private int _thumbMaxSide;
+    private int _thumbRequests;
 
     public delegate void OnSetDocHandler(PDFViewWPF viewer);
+
+    /// <summary>
+    /// thumb holds the picture's pixels in Bgra32, w by h.
+    /// </summary>
+    public delegate void OnThumbnailGeneratedEventHandler(int pageNumber, byte[] thumb, int w, int h);
 
     public delegate void FindTextFinishedHandler(PDFViewWPF viewer, bool found, Selection selection);
 
@@ -76,6 +86,11 @@ public class PDFViewWPF : ContentControl, IDisposable
 #pragma warning restore CS0067
 
     public event CurrentZoomChangedHandler CurrentZoomChanged;
+
+    /// <summary>
+    /// Raised on the UI thread with the picture that <see cref="GetThumbAsync"/> asked for.
+    /// </summary>
+    public event OnThumbnailGeneratedEventHandler OnThumbnailGenerated;
 
     public enum PageViewMode
     {
@@ -178,14 +193,66 @@ public class PDFViewWPF : ContentControl, IDisposable
     }
 
     /// <summary>
-    /// Thumbnail settings of the vendor's renderer; this stand-in renders no thumbnails.
+    /// Thumbnail settings of the vendor's renderer; this stand-in keeps only the size of a
+    /// thumbnail's larger side and caches nothing.
     /// </summary>
     public void SetupThumbnails(bool useEmbedded, bool generateAtRuntime, bool useDiskCache, int thumbMaxSideInPixels, long maxAbsoluteDiskCacheSize, double maxDiskCacheFraction)
     {
+        _thumbMaxSide = thumbMaxSideInPixels;
     }
 
+    /// <summary>
+    /// Thumbnails asked for so far are not delivered.
+    /// </summary>
     public void CancelAllThumbRequests()
     {
+        _thumbRequests++;
+    }
+
+    /// <summary>
+    /// Asks for a picture of the given 1-based page, its larger side as set by
+    /// <see cref="SetupThumbnails"/>; <see cref="OnThumbnailGenerated"/> delivers it unless the
+    /// requests were cancelled or the document changed meanwhile.
+    /// </summary>
+    public async void GetThumbAsync(int pageNumber)
+    {
+        var doc = CurrentDocument;
+        var request = _thumbRequests;
+        await _thumbGate.WaitAsync();
+        try
+        {
+            if (doc == null || doc != CurrentDocument || request != _thumbRequests || pageNumber < 1 || pageNumber > doc.GetPageCount())
+            {
+                return;
+            }
+
+            var page = doc.GetPage(pageNumber);
+            var dpi = 72.0 * _thumbMaxSide / Math.Max(page.GetPageWidth(), page.GetPageHeight());
+            byte[] png;
+            try
+            {
+                png = await Task.Run(() => RenderPage(doc, pageNumber, dpi));
+            }
+            catch (Exception)
+            {
+                // A page that cannot be drawn gets no thumbnail.
+                return;
+            }
+
+            if (doc != CurrentDocument || request != _thumbRequests)
+            {
+                return;
+            }
+
+            var picture = new FormatConvertedBitmap(BitmapFrame.Create(new MemoryStream(png)), PixelFormats.Bgra32, null, 0);
+            var pixels = new byte[picture.PixelWidth * picture.PixelHeight * 4];
+            picture.CopyPixels(pixels, picture.PixelWidth * 4, 0);
+            OnThumbnailGenerated?.Invoke(pageNumber, pixels, picture.PixelWidth, picture.PixelHeight);
+        }
+        finally
+        {
+            _thumbGate.Release();
+        }
     }
 
     /// <summary>
