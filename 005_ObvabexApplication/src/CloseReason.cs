@@ -6,8 +6,6 @@ namespace Obvabex.Application;
 /// </summary>
 public enum CloseReason
 {
-    Ok,
-    Cancel,
     Back,
     ClosingButton,
     SecondaryButton,

@@ -17,9 +17,6 @@ public class ChildWindow : ContentControl
     public static readonly DependencyProperty TitleProperty = DependencyProperty.Register(nameof(Title), typeof(object),
         typeof(ChildWindow), new PropertyMetadata(null));
 
-    public static readonly DependencyProperty ShowCloseButtonProperty = DependencyProperty.Register(nameof(ShowCloseButton), typeof(bool),
-        typeof(ChildWindow), new PropertyMetadata(false));
-
     static ChildWindow()
     {
         DefaultStyleKeyProperty.OverrideMetadata(typeof(ChildWindow), new FrameworkPropertyMetadata(typeof(ChildWindow)));
@@ -31,22 +28,9 @@ public class ChildWindow : ContentControl
         set => SetValue(TitleProperty, value);
     }
 
-    /// <summary>
-    /// Shows a close button in the header; it closes the window with no result.
-    /// </summary>
-    public bool ShowCloseButton
-    {
-        get => (bool)GetValue(ShowCloseButtonProperty);
-        set => SetValue(ShowCloseButtonProperty, value);
-    }
-
     public override void OnApplyTemplate()
     {
         base.OnApplyTemplate();
-        if (GetTemplateChild("PART_CloseButton") is Button closeButton)
-        {
-            closeButton.Click += (_, _) => Close();
-        }
     }
 
     /// <summary>

@@ -178,14 +178,6 @@ public class PDFViewWPF : ContentControl, IDisposable
         CurrentDocument?.Unlock();
     }
 
-    /// <summary>
-    /// Records the document's present state as an undo step.
-    /// </summary>
-    public void TakeSnapshot()
-    {
-        CurrentDocument?.GetUndoManager().TakeSnapshot();
-    }
-
     public void SetHighlightFields(bool highlight)
     {
         // Form fields would be drawn highlighted; kept for a renderer.

@@ -6,18 +6,12 @@ namespace pdftron.PDF;
 
 public class PDFDraw : IDisposable
 {
-    private double _dpi;
-
-    public PDFDraw() : this(92)
-    {
-    }
+    private readonly double _dpi;
 
     public PDFDraw(double dpi)
     {
         _dpi = dpi;
     }
-
-    public void SetDPI(double dpi) => _dpi = dpi;
 
     /// <summary>
     /// format is "PNG" or "JPEG" (also "JPG"); the page is drawn on white.

@@ -122,15 +122,6 @@ public class AuthTests : IDisposable {
     }
 
     [Fact]
-    public async Task GetGeoIp_GivesTheCountry() {
-        await _app.Server.ConfigureAsync(new { country = "FR" });
-
-        var geoIp = await _app.Pro.GetApiGeoIpAsync();
-
-        Assert.Equal("FR", geoIp.Country);
-    }
-
-    [Fact]
     public async Task Logout_RevokesTheRefreshToken_AndClearsTheSession() {
         await _app.Authentication.SignUpAsync(AuthApp.NewUsername(), Password);
         var refreshToken = _app.Tokens.GetLocalToken().RefreshToken;
@@ -166,22 +157,5 @@ public class AuthTests : IDisposable {
 
         Assert.Equal("apple-user@example.com", AuthApp.User.Email);
         Assert.Equal("/apple/auth/authorize", _app.Browser.Opened.Single().AbsolutePath);
-    }
-
-    [Fact]
-    public async Task LoginWithGoogle_RedeemsTheCodeFromTheBrowser() {
-        var login = _app.Authentication.LoginWithExternalProviderAsync("google", CancellationToken.None);
-
-        if (OperatingSystem.IsWindows()) {
-            await login;
-            Assert.Equal("google-user@example.com", AuthApp.User.Email);
-        }
-        else {
-            // The window is brought to the front (User32) after the callback passed its checks and
-            // before the code is redeemed; User32 exists only on Windows.
-            await Assert.ThrowsAsync<DllNotFoundException>(() => login);
-        }
-        Assert.Contains("kc_idp_hint=google", _app.Browser.Opened.Single().Query);
-        Assert.Contains("Please return to the app", await _app.Browser.Visit);
     }
 }

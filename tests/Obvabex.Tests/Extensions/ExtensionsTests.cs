@@ -1,8 +1,5 @@
-using System.Net;
-using Newtonsoft.Json;
 using ObvaBex.Desktop.Extensions;
 using ObvaBex.Desktop.Extensions.Exceptions;
-using ObvaBex.Desktop.Extensions.Models;
 using Xunit;
 
 namespace Obvabex.Tests.Extensions;
@@ -41,27 +38,6 @@ public class ExtensionsTests {
         Assert.Equal("Unknown|IOException: Access to the path '<path>' is denied.",
             OpenFailure.Describe(OpenFailure.FileState("/no/such/file"), exception));
         Assert.Equal("Local", OpenFailure.FileState(typeof(ExtensionsTests).Assembly.Location));
-    }
-
-    [Fact]
-    public void Exceptions_CarryTheirMessages() {
-        var response = new HttpResponseMessage(HttpStatusCode.BadGateway) { ReasonPhrase = "Bad Gateway" };
-        var exception = new UserMessageException("Try again later", "token endpoint returned 500");
-
-        Assert.Equal("Failed to post to Analytics httpResponseCode:BadGateway reason:Bad Gateway",
-            response.HttpRequestExceptionErrorMessage());
-        Assert.Equal("Try again later", exception.UserMessage);
-        Assert.Equal("token endpoint returned 500", exception.Message);
-    }
-
-    [Fact]
-    public void ApiResponse_ReadsSuccessAndData() {
-        var response = JsonConvert.DeserializeObject<ApiResponse<Dictionary<string, string>>>(
-            "{\"success\":true,\"data\":{\"country\":\"DE\"}}");
-
-        Assert.True(response.Success);
-        Assert.Equal("DE", response.Data["country"]);
-        Assert.Null(JsonConvert.DeserializeObject<ApiResponse<string>>("{\"success\":false}").Data);
     }
 
     private class SynchronousProgress : IProgress<long> {

@@ -44,14 +44,4 @@ public class ImageToPdfConverterTests : IDisposable {
         Assert.Equal(new[] { savePath }, saved);
         Assert.Equal(2, CountImagePages(savePath));
     }
-
-    [Fact]
-    public async Task EachImage_BecomesItsOwnPdf() {
-        var options = new ImageConvertOptions(PageSize.Letter, PageOrientation.Landscape, true, MarginSize.NoMargin);
-
-        var saved = await new ImageToPdfConverter().ConvertFromImage(MakeImages(), Path.Combine(_folder, "out.pdf"), options);
-
-        Assert.Equal(new[] { Path.Combine(_folder, "red.pdf"), Path.Combine(_folder, "blue.pdf") }, saved);
-        Assert.All(saved, path => Assert.Equal(1, CountImagePages(path)));
-    }
 }

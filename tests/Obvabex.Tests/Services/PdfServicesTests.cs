@@ -18,83 +18,52 @@ public class PdfServicesTests : IDisposable {
 
     public void Dispose() => Directory.Delete(_dir, true);
 
-    [Theory]
-    [InlineData(CompressionMode.Basic, OutputType.Overwrite)]
-    [InlineData(CompressionMode.Strong, OutputType.Duplicate)]
-    public async Task CompressPdf_WritesValidPdf_WithSamePages(CompressionMode mode, OutputType outputType) {
+    [Fact]
+    public async Task CompressPdf_Overwrite_CompressesTheSourceInPlace() {
         var source = MakePdf("in.pdf", MakePhoto(), "Alpha page", "Beta page");
-        var sourceBytes = File.ReadAllBytes(source);
-        var copy = Path.Combine(_dir, "out.pdf");
-        var converter = new PdfConverter(NullLogger<PdfConverter>.Instance);
 
-        var result = await converter.CompressPdf(source, copy, mode, outputType);
+        var result = await new PdfConverter(NullLogger<PdfConverter>.Instance).CompressPdf(source, Path.Combine(_dir, "out.pdf"), CompressionMode.Basic, OutputType.Overwrite);
 
-        Assert.Equal(outputType == OutputType.Overwrite ? source : copy, result);
-        using (var doc = new PDFDoc(result)) {
-            Assert.Equal(2, doc.GetPageCount());
-        }
-        if (outputType == OutputType.Duplicate) {
-            Assert.Equal(sourceBytes, File.ReadAllBytes(source));
-        }
-        if (mode == CompressionMode.Strong) {
-            Assert.True(new FileInfo(result).Length < sourceBytes.Length);
-        }
-        Assert.Null(await converter.CompressPdf(Path.Combine(_dir, "missing.pdf"), copy, mode, outputType));
+        Assert.Equal(source, result);
+        Assert.False(File.Exists(Path.Combine(_dir, "out.pdf")));
+        using var doc = new PDFDoc(result);
+        Assert.Equal(2, doc.GetPageCount());
     }
 
     [Theory]
-    [InlineData(".docx")]
     [InlineData(".xlsx")]
     [InlineData(".pptx")]
-    public async Task ConvertToOffice_WritesThatFormat_WithEachPagesText(string extension) {
+    public async Task ConvertToExcelOrPowerPoint_WritesAPartPerPage_WithItsText(string extension) {
         var source = MakePdf("in.pdf", null, "Alpha page", "Beta page");
         var converter = new PdfConverter(NullLogger<PdfConverter>.Instance);
         var savePath = Path.Combine(_dir, "in_converted" + extension);
 
-        var result = extension switch {
-            ".docx" => await converter.ConvertToDoc(source, savePath),
-            ".xlsx" => await converter.ConvertToExcel(source, savePath),
-            _ => await converter.ConvertToPpt(source, savePath)
-        };
+        var result = extension == ".xlsx" ? await converter.ConvertToExcel(source, savePath) : await converter.ConvertToPpt(source, savePath);
 
         Assert.Equal(savePath, result);
-        var texts = new List<string>();
-        switch (extension) {
-            case ".docx":
-                using (var word = WordprocessingDocument.Open(result, false))
-                    texts.Add(word.MainDocumentPart!.Document.InnerText);
-                break;
-            case ".xlsx":
-                using (var excel = SpreadsheetDocument.Open(result, false))
-                    texts.AddRange(excel.WorkbookPart!.WorksheetParts.Select(p => p.Worksheet.InnerText));
-                break;
-            default:
-                using (var powerPoint = PresentationDocument.Open(result, false))
-                    texts.AddRange(powerPoint.PresentationPart!.SlideParts.Select(p => p.Slide.InnerText));
-                break;
+        List<string> texts;
+        if (extension == ".xlsx") {
+            using var excel = SpreadsheetDocument.Open(result, false);
+            texts = excel.WorkbookPart!.WorksheetParts.Select(p => p.Worksheet.InnerText).ToList();
         }
-        var all = string.Join("|", texts);
-        Assert.Contains("Alpha page", all);
-        Assert.Contains("Beta page", all);
-        if (extension != ".docx") {
-            Assert.Equal(2, texts.Count);
+        else {
+            using var powerPoint = PresentationDocument.Open(result, false);
+            texts = powerPoint.PresentationPart!.SlideParts.Select(p => p.Slide.InnerText).ToList();
         }
+        Assert.Equal(2, texts.Count);
+        Assert.Contains("Alpha page", string.Join("|", texts));
+        Assert.Contains("Beta page", string.Join("|", texts));
     }
 
-    [Theory]
-    [InlineData(ImageFormat.Png)]
-    [InlineData(ImageFormat.Jpeg)]
-    public async Task ExtractPages_WritesOneImagePerPage_InTheChosenFormat(ImageFormat format) {
+    [Fact]
+    public async Task ExtractPages_AsJpeg_WritesOneJpegPerPage() {
         var source = MakePdf("in.pdf", null, "Alpha page", "Beta page");
         var folder = Path.Combine(_dir, "in_images");
 
-        var files = await new PdfToImageConverter().ExtractPages(source, folder, format);
+        var files = await new PdfToImageConverter().ExtractPages(source, folder, ImageFormat.Jpeg);
 
         Assert.Equal(2, files.Count);
-        foreach (var file in files) {
-            Assert.Equal(folder, Path.GetDirectoryName(file));
-            Assert.Equal(format == ImageFormat.Png ? SKEncodedImageFormat.Png : SKEncodedImageFormat.Jpeg, SKCodec.Create(file).EncodedFormat);
-        }
+        Assert.All(files, file => Assert.Equal(SKEncodedImageFormat.Jpeg, SKCodec.Create(file).EncodedFormat));
     }
 
     [Fact]

@@ -33,12 +33,9 @@ public class SelectionHelper
     public double Opacity { get; }
 
     /// <summary>
-    /// When the annotation was last changed; set to now by <see cref="UpdateDate"/>.
+    /// Would stamp the annotation's modified date; the stand-in's annotations keep no date.
     /// </summary>
-    public DateTime ModifiedDate { get; private set; } = DateTime.Now;
-
     public void UpdateDate()
     {
-        ModifiedDate = DateTime.Now;
     }
 }

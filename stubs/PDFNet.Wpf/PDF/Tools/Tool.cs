@@ -10,14 +10,13 @@ namespace pdftron.PDF.Tools;
 public class Tool
 {
     public Tool(ToolManager.ToolType type, SolidColorBrush lineColor = null, double lineThickness = 0, SolidColorBrush fillColor = null,
-        double fontSize = 0, string imagePath = null)
+        double fontSize = 0)
     {
         Type = type;
         LineColor = lineColor;
         LineThickness = lineThickness;
         FillColor = fillColor;
         FontSize = fontSize;
-        ImagePath = imagePath;
         // A see-through colour (alpha below 255) draws see-through ink, as a free highlighter does.
         Opacity = lineColor == null ? 1 : lineColor.Color.A / 255.0;
     }
@@ -31,8 +30,6 @@ public class Tool
     public SolidColorBrush FillColor { get; }
 
     public double FontSize { get; }
-
-    public string ImagePath { get; }
 
     public double Opacity { get; }
 }

@@ -106,7 +106,7 @@ public class ToolManager : IDisposable
 
     public void SetStamp(Tool current, string imagePath)
     {
-        SetTool(new Tool(ToolType.e_stamper, imagePath: imagePath));
+        SetTool(new Tool(ToolType.e_stamper));
     }
 
     /// <summary>
