@@ -1,8 +1,8 @@
 // Stands in for the analytics server (POST {Analytics:Url}/v2/pluto, events kept for /test/events),
 // the version URL (AppSettings:VersionUrl, the configured version as plain text) and Leanplum
-// (GET {Leanplum:ApiBaseUrl}/api?action=getVars..., the configured variables), and the website's pages
-// that the Link_* translations address: a plain page each; handle-apps, the account and billing pages,
-// changes no account and, when its fragment carries ru (the app's return address in base64), links back.
+// (GET {Leanplum:ApiBaseUrl}/api?action=getVars..., the configured variables), and the website's home page
+// and the pages that the Link_* translations address: a plain page each; handle-apps, the account and billing
+// pages, changes no account and, when its fragment carries ru (the app's return address in base64), links back.
 using System.Text.Json.Nodes;
 
 namespace Obvabex.Servers;
@@ -31,8 +31,8 @@ internal static class OtherEndpoints
             return Results.Json(new { response = new[] { new { success = true, vars = state.LeanplumVars } } });
         });
 
-        app.MapGet("/{page:regex(^(handle-apps|download|support|privacy|terms|licenses)$)}", (string page) => Results.Content(
-            $"<!DOCTYPE html><html><head><title>{page}</title></head><body><h1>{page}</h1><script>" +
+        app.MapGet("/{page:regex(^(handle-apps|download|support|privacy|terms|licenses)$)?}", (string page) => Results.Content(
+            $"<!DOCTYPE html><html><head><title>{page ?? "Obvabex"}</title></head><body><h1>{page ?? "Obvabex"}</h1><script>" +
             "var ru = location.hash.split('&').find(p => p.startsWith('ru='));" +
             "if (ru) { var back = document.createElement('a'); back.href = atob(ru.substring(3)); back.textContent = 'Return to the app'; document.body.appendChild(back); }" +
             "</script></body></html>", "text/html"));

@@ -36,6 +36,7 @@ namespace Obvabex.Application.ViewModels
         {
             _parent = parent;
             MessengerInstance.Register<MessengerNotification>(this, NotificationReceived);
+            MessengerInstance.Register<MessengerNotification<int>>(this, CurrentPageNumberChanged);
         }
 
         public DocumentViewModel Parent => _parent;
@@ -241,6 +242,17 @@ namespace Obvabex.Application.ViewModels
             if (notificationMessage.Sender == _parent && notificationMessage.Type == MessengerEnum.UpdateThumbnails)
             {
                 RefreshThumbnails();
+            }
+        }
+
+        /// <summary>
+        /// Moves the current page's mark; no pictures are asked for.
+        /// </summary>
+        private void CurrentPageNumberChanged(MessengerNotification<int> notificationMessage)
+        {
+            if (notificationMessage.Sender == _parent && notificationMessage.Type == MessengerEnum.CurrentPageNumberChanged)
+            {
+                ThumbnailList.ForEach(t => t.IsCurrentPage = t.PageNumber == notificationMessage.Content);
             }
         }
 

@@ -257,9 +257,12 @@ public class PDFViewWPF : ContentControl, IDisposable
         Focus();
     }
 
+    /// <summary>
+    /// Called when another tab is selected; pending thumbnails are still delivered, since their
+    /// pages are not asked for again.
+    /// </summary>
     public void Deactivate()
     {
-        CancelAllThumbRequests();
     }
 
     /// <summary>
