@@ -166,6 +166,8 @@ namespace ObvaBex.Desktop.Tracking
             // Callers waiting on the completion source get the same result, which may be null when
             // the lookup failed.
             tsc.TrySetResult(country);
+            if (country == null)
+                _countryLock = null;
             return country;
         }
 

@@ -486,7 +486,7 @@ namespace ObvaBex.Desktop.Auth.Services
         {
             // Revocation is tried only while a UserPrincipal is set. The local token files are
             // deleted in every case.
-            if (Thread.CurrentPrincipal is UserPrincipal userPrincipal)
+            if (Thread.CurrentPrincipal is UserPrincipal)
             {
                 try
                 {
@@ -519,8 +519,8 @@ namespace ObvaBex.Desktop.Auth.Services
                 }
                 finally
                 {
-                    // Ensure the Identity is cleared even if revocation fails
-                    userPrincipal.Identity = new AnonymousIdentity();
+                    // Ensure the Identity and the local token are cleared even if revocation fails
+                    _tokenService.LocalLogout();
                 }
             }
 

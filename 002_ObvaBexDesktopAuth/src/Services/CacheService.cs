@@ -27,9 +27,8 @@ namespace ObvaBex.Desktop.Auth.Services
                     {
                         return default(T);
                     }
-                    // ASCII must match the encoding in SaveFileContent; any non-ASCII character
-                    // was written as '?' and comes back that way.
-                    var json = Encoding.ASCII.GetString(decrypted);
+                    // UTF-8 must match the encoding in SaveFileContent.
+                    var json = Encoding.UTF8.GetString(decrypted);
                     return JsonConvert.DeserializeObject<T>(json);
                 }
             }
@@ -53,7 +52,7 @@ namespace ObvaBex.Desktop.Auth.Services
                     {
                         return default(T);
                     }
-                    var json = Encoding.ASCII.GetString(decrypted);
+                    var json = Encoding.UTF8.GetString(decrypted);
                     // Unlike the sync read, this allows a non-public parameterless constructor, so
                     // one type can deserialize differently depending on which read is used.
                     return JsonConvert.DeserializeObject<T>(json, new JsonSerializerSettings { ConstructorHandling = ConstructorHandling.AllowNonPublicDefaultConstructor });
@@ -105,7 +104,7 @@ namespace ObvaBex.Desktop.Auth.Services
         {
             // Serialization or write errors are not caught here and reach the caller, unlike the
             // reads.
-            var protectedContent = Protect(Encoding.ASCII.GetBytes(JsonConvert.SerializeObject(content)));
+            var protectedContent = Protect(Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(content)));
             if (protectedContent != null)
             {
                 File.WriteAllBytes(filePath, protectedContent);

@@ -67,9 +67,9 @@ namespace ObvaBex.Desktop.Auth.Services
             var tsc = new TaskCompletionSource<bool>();
             await Task.Factory.StartNew(async () =>
             {
-                // A named system mutex serialises refreshes across processes. initiallyOwned plus
-                // WaitOne takes it twice, and only one release follows.
-                using var semaphore = new Mutex(true, "Obvabex.GetTokenAsync");
+                // A named system mutex serialises refreshes across processes. It is taken once, by
+                // WaitOne, and released once in finally.
+                using var semaphore = new Mutex(false, "Obvabex.GetTokenAsync");
                 try
                 {
                     semaphore.WaitOne();

@@ -107,7 +107,7 @@ public sealed class AuthApp {
     /// </summary>
     private sealed class PlainCacheService : ICacheService {
         public void SaveFileContent<T>(T content, string filePath) =>
-            File.WriteAllText(filePath, JsonConvert.SerializeObject(content), Encoding.ASCII);
+            File.WriteAllText(filePath, JsonConvert.SerializeObject(content), Encoding.UTF8);
 
         public T ReadFileContent<T>(string filePath) =>
             File.Exists(filePath) ? JsonConvert.DeserializeObject<T>(File.ReadAllText(filePath)) : default;

@@ -1,6 +1,9 @@
 using System.Net;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Options;
 using Newtonsoft.Json.Linq;
 using ObvaBex.Desktop.Auth.Models;
+using ObvaBex.Desktop.Extensions;
 using ObvaBex.Desktop.Extensions.Exceptions;
 using Obvabex.Translations;
 using Xunit;
@@ -130,12 +133,20 @@ public class AuthTests : IDisposable {
 
         Assert.IsType<AnonymousIdentity>(AuthApp.Principal.Identity);
         Assert.Null(_app.Tokens.GetCachedUser(false));
+        Assert.Null(_app.Tokens.GetLocalToken());
         using var client = new HttpClient();
         using var refresh = await client.PostAsync(_app.Server.BaseUrl + "/realms/obvabex/protocol/openid-connect/token",
             new FormUrlEncodedContent(new Dictionary<string, string> {
                 ["client_id"] = "obvabex-desktop", ["grant_type"] = "refresh_token", ["refresh_token"] = refreshToken
             }));
         Assert.Equal(HttpStatusCode.BadRequest, refresh.StatusCode);
+
+        // A revoke that cannot reach the server still signs out and deletes the local token.
+        await _app.Authentication.SignUpAsync(AuthApp.NewUsername(), Password);
+        _app.Services.GetRequiredService<IOptionsMonitor<AuthenticationV3>>().CurrentValue.RevokeEndpoint = "http://127.0.0.1:1/";
+        await Assert.ThrowsAnyAsync<Exception>(() => _app.Authentication.Logout());
+        Assert.IsType<AnonymousIdentity>(AuthApp.Principal.Identity);
+        Assert.Null(_app.Tokens.GetLocalToken());
     }
 
     [Fact]
