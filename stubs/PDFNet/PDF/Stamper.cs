@@ -4,10 +4,11 @@ using PdfSharp.Drawing;
 
 namespace pdftron.PDF;
 
-public class Stamper
+public class Stamper : IDisposable
 {
     public enum SizeType
     {
+        e_relative_scale = 1,
         e_absolute_size = 2
     }
 
@@ -29,6 +30,7 @@ public class Stamper
         e_vertical_top = 1
     }
 
+    private readonly SizeType _sizeType;
     private readonly double _size;
     private string _fontFamily = FontResolver.DefaultFace;
     private XColor _color = XColors.Black;
@@ -39,11 +41,12 @@ public class Stamper
     private double _y;
 
     /// <summary>
-    /// A size below 1 is taken as a share of the page width for the text height, as the callers'
-    /// 0.025 (about 15 points on a Letter page); a larger one is a height in points.
+    /// A relative scale is a share of the page width for the text height, as the callers' 0.025
+    /// (about 15 points on a Letter page); an absolute size is a height in points.
     /// </summary>
     public Stamper(SizeType size_type, double a, double b)
     {
+        _sizeType = size_type;
         _size = a;
     }
 
@@ -86,7 +89,7 @@ public class Stamper
             var page = doc.GetPage(pageNumber).PdfPage;
             var width = page.Width.Point;
             var height = page.Height.Point;
-            var font = new XFont(_fontFamily, _size < 1 ? _size * width : _size);
+            var font = new XFont(_fontFamily, _sizeType == SizeType.e_relative_scale ? _size * width : _size);
             using (var gfx = XGraphics.FromPdfPage(page, _asBackground ? XGraphicsPdfPageOptions.Prepend : XGraphicsPdfPageOptions.Append))
             {
                 var textSize = gfx.MeasureString(src_txt, font);
@@ -101,5 +104,12 @@ public class Stamper
             }
             doc.Changed();
         }
+    }
+
+    /// <summary>
+    /// Holds nothing native here.
+    /// </summary>
+    public void Dispose()
+    {
     }
 }

@@ -88,7 +88,7 @@ public class PdfServicesTests : IDisposable {
         using var doc = new PDFDoc();
         foreach (var text in pageTexts) {
             doc.PagePushBack(doc.PageCreate(new Rect(0, 0, 612, 792)));
-            var stamper = new Stamper(Stamper.SizeType.e_absolute_size, 0.025, 0.025);
+            var stamper = new Stamper(Stamper.SizeType.e_relative_scale, 0.025, 0.025);
             stamper.SetAlignment(Stamper.HorizontalAlignment.e_horizontal_left, Stamper.VerticalAlignment.e_vertical_top);
             stamper.SetPosition(72, 72);
             stamper.StampText(doc, text, new PageSet(doc.GetPageCount()));

@@ -228,7 +228,7 @@ public class BatchProcessViewModel : TabViewModelBase
         }
         else
         {
-            var p = new Process
+            using var p = new Process
             {
                 StartInfo = new ProcessStartInfo
                 {

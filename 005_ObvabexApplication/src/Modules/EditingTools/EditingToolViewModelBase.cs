@@ -61,8 +61,8 @@ namespace Obvabex.Application.Modules.EditingTools {
         }
 
         protected override bool PrepareProcess() {
-            // Processing goes ahead only in batch mode and only when PrepareMultipleFiles returns
-            // false; the default returns true, so a subclass must override it for batches to run.
+            // True stops the click: single-file mode always goes ahead, and a batch goes ahead only
+            // when PrepareMultipleFiles returns true, as the default does.
             return ConvertedDocumentList != null && !PrepareMultipleFiles();
         }
 
@@ -195,6 +195,9 @@ namespace Obvabex.Application.Modules.EditingTools {
             stopWatch.Stop();
             // Duration is in milliseconds, cast to int.
             BatchProcessed(filesProcessed, filesFailed, (int)stopWatch.ElapsedMilliseconds, state);
+
+            // The run changed the entries' states without changing the list, so they are counted again.
+            ConvertedDocumentListOnCollectionChanged(ConvertedDocumentList, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
 
         protected virtual Task<ConversionState> ProcessBatchFileAsync(ConvertedDocument document, object state, CancellationToken cancellationToken = default) {

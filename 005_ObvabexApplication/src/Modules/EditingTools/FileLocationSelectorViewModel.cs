@@ -119,10 +119,8 @@ namespace Obvabex.Application.Modules.EditingTools {
                     var openFolderDialog = new OpenFolderDialog();
                     _isConvertedFileLocationSelecting = false;
                     if (!(openFolderDialog.ShowDialog() ?? false)) {
-                        // On cancel, the earlier custom path is restored only if the earlier
-                        // choice was also a custom folder; any other choice has no path to
-                        // restore.
-                        _convertedFileLocation = previousType == FileLocationType.PickLocation ? lastLocation : null;
+                        // On cancel, the earlier choice and its path are restored.
+                        _convertedFileLocation = lastLocation;
                         FileLocationType = previousType;
                         return;
                     }

@@ -180,8 +180,8 @@ public abstract class GenericToolViewModelBase : ContextViewModelBase
     }
 
     /// <summary>
-    /// Return true to continue processing after the upsell check. The default false means nothing
-    /// further happens.
+    /// Return true to stop the click after the upsell check (SuspendedButton.BeforeCommand). The
+    /// default false lets the command run.
     /// </summary>
     protected virtual bool PrepareProcess()
     {

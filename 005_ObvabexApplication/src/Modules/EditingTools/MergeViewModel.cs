@@ -72,8 +72,8 @@ public class MergeViewModel : EditingToolViewModelBase
     protected override void BatchProcessed(int processed, int failed, int duration, object state)
     {
         // Each file adds a trailing blank page, so the last one is removed to avoid a blank final
-        // page.
-        if (AddBlankPages)
+        // page. When every file failed there is no page to remove.
+        if (AddBlankPages && _newPDFDoc.GetPageCount() > 0)
         {
             using var pageIterator = _newPDFDoc.GetPageIterator(_newPDFDoc.GetPageCount());
             _newPDFDoc.PageRemove(pageIterator);

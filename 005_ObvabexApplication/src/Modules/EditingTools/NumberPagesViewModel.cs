@@ -71,8 +71,8 @@ public class NumberPagesViewModel : EditingToolViewModelBase
         // positions within one document.
         var selectedPosition = SelectedPosition;
 
-        // Absolute size 0.025 is applied through the stamper as the text scale.
-        var stamper = new Stamper(Stamper.SizeType.e_absolute_size, 0.025, 0.025);
+        // Relative scale 0.025 sizes the stamp to that share of the page.
+        using var stamper = new Stamper(Stamper.SizeType.e_relative_scale, 0.025, 0.025);
 
         var assemblyLocation = Path.GetDirectoryName(Assembly.GetEntryAssembly()?.Location);
 
@@ -90,7 +90,7 @@ public class NumberPagesViewModel : EditingToolViewModelBase
         stamper.SetTextAlignment(Stamper.TextAlignment.e_align_center);
         stamper.SetAsBackground(false);
 
-        var itr = doc.GetPageIterator();
+        using var itr = doc.GetPageIterator();
         while (itr.HasNext())
         {
             // Get the page number

@@ -16,7 +16,7 @@ public partial class UnprotectView : UserControl
         var unprotectViewModel = (UnprotectViewModel)DataContext;
         unprotectViewModel.UnprotectionData.DisableValidation();
         // The secure password is wiped when the view goes away so it does not outlive the panel.
-        unprotectViewModel.UnprotectionData.Password.Clear();
+        unprotectViewModel.UnprotectionData.Password?.Clear();
     }
     
     private void Password_OnPasswordChanged(object sender, RoutedEventArgs e)

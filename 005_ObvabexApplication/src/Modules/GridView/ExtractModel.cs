@@ -17,7 +17,7 @@ namespace Obvabex.Application.Modules.GridView
         /// <summary>
         /// Uses the single page number even in combined mode, where it stays 0.
         /// </summary>
-        public string FileName => $"{Path.GetFileNameWithoutExtension(DocumentName)}-{_selectedPage}";
+        public string FileName => $"{DocumentName}-{_selectedPage}";
 
         /// <summary>
         /// Folds consecutive pages into ranges, e.g. 1,2,3,5,7,8 becomes "1-3, 5, 7-8". Assumes

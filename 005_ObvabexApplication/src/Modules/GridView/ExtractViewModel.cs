@@ -143,8 +143,8 @@ namespace Obvabex.Application.Modules.GridView
             var fileName = Path.GetFileNameWithoutExtension(_thumbnails.Parent.CurrentOpenedDocument.FilePath);
             var folder = Path.GetDirectoryName(_thumbnails.Parent.CurrentOpenedDocument.FilePath);
 
-            // The "{0}" placeholder is kept in the path and later filled with a page number or
-            // "extracted".
+            // The "{0}" placeholder is kept in the path and later replaced with a page number or
+            // "extracted"; the path is no format string, as names may hold braces.
             var changedPath = FileLocationSelector.GetFilePath(Path.Combine(folder, fileName + @"-{0}.pdf"));
             var changedName = Path.GetFileName(changedPath);
 
@@ -185,8 +185,18 @@ namespace Obvabex.Application.Modules.GridView
                                     set.AddPage(item.SelectedPage);
                                 }
 
-                                extractedDocument.InsertPages(1, document, set, PDFDoc.InsertFlag.e_none);
-                                extractedDocument.Save(string.Format(extendedChangedPath, item.SelectedPage), SDFDoc.SaveOptions.e_compatibility);
+                                // The workers share the source document, so each takes its lock to copy pages.
+                                document.Lock();
+                                try
+                                {
+                                    extractedDocument.InsertPages(1, document, set, PDFDoc.InsertFlag.e_none);
+                                }
+                                finally
+                                {
+                                    document.Unlock();
+                                }
+
+                                extractedDocument.Save(extendedChangedPath.Replace("{0}", item.SelectedPage.ToString()), SDFDoc.SaveOptions.e_compatibility);
                                 // Increments atomically because the parallel workers share the
                                 // counter.
                                 _notificationService.NotifyBatchProcessing(Parent, CancelAllConversions, filesReady.Count, Interlocked.Increment(ref filesProcessed));
@@ -219,10 +229,10 @@ namespace Obvabex.Application.Modules.GridView
                             () =>
                             {
                                 extractedDocument.InsertPages(1, document, set, PDFDoc.InsertFlag.e_none);
-                                extractedDocument.Save(string.Format(changedPath, "extracted"), SDFDoc.SaveOptions.e_compatibility);
+                                extractedDocument.Save(changedPath.Replace("{0}", "extracted"), SDFDoc.SaveOptions.e_compatibility);
                             });
 
-                        _notificationService.NotifyExportSuccess(_parent, string.Format(changedPath, "extracted"), thumbnails.Count == 1 ? Resource.PagesExtractedOne : Resource.PagesExtractedMore);
+                        _notificationService.NotifyExportSuccess(_parent, changedPath.Replace("{0}", "extracted"), thumbnails.Count == 1 ? Resource.PagesExtractedOne : Resource.PagesExtractedMore);
                     }
                 }
             }

@@ -21,7 +21,7 @@ namespace Obvabex.Application.Modules.GridView
             set => Set(ref _documentNumber, value);
         }
 
-        public string FileName => $"{Path.GetFileNameWithoutExtension(DocumentName)}-{_documentNumber}";
+        public string FileName => $"{DocumentName}-{_documentNumber}";
 
         public int StartPage
         {

@@ -41,10 +41,9 @@ public class SplitViewModel : GridViewToolViewModelBase
             var selectedThumbsCount = _thumbnails.ThumbnailList.Count(x => x.IsSplitSelected);
             switch (selectedThumbsCount)
             {
-                // Page 1 can never start a split, so selecting all but one or two of the remaining
-                // pages already counts as "every page". Example: with 10 pages, 8 or more selected
-                // gives true.
-                case var count when count >= _thumbnails.ThumbnailList.Count - 2:
+                // Page 1 can never start a split, so every page but the first selected counts as
+                // "every page". Example: with 10 pages, 9 selected gives true.
+                case var count when count > 0 && count >= _thumbnails.ThumbnailList.Count - 1:
                     return true;
                 case 0:
                     return false;
@@ -160,8 +159,8 @@ public class SplitViewModel : GridViewToolViewModelBase
         // Build and create output-path for extended-split PDFs
         var docName = Path.GetFileNameWithoutExtension(_thumbnails.Parent.CurrentOpenedDocument.FilePath);
         var folder = Path.GetDirectoryName(_thumbnails.Parent.CurrentOpenedDocument.FilePath);
-        // The path holds a literal {0} that string.Format later fills with each part's
-        // DocumentNumber.
+        // The path holds a literal {0} that is later replaced with each part's DocumentNumber; the
+        // path is no format string, as names may hold braces.
         var communityChangedPath = FileLocationSelector.GetFilePath(Path.Combine(folder, $"{docName}-{{0}}.pdf"));
         var fileName = Path.GetFileName(communityChangedPath); // Fetch filename eg. "name-{0}.pdf" etc.
 
@@ -187,8 +186,18 @@ public class SplitViewModel : GridViewToolViewModelBase
             using var splitDocument = new PDFDoc();
             using var range = new PageSet();
             range.AddRange(item.StartPage, item.EndPage, PageSet.Filter.e_all);
-            splitDocument.InsertPages(1, document, range, PDFDoc.InsertFlag.e_none);
-            splitDocument.Save(string.Format(extendedChangedPath, item.DocumentNumber), pdftron.SDF.SDFDoc.SaveOptions.e_compatibility);
+            // The parts share the source document, so each takes its lock to copy pages.
+            document.Lock();
+            try
+            {
+                splitDocument.InsertPages(1, document, range, PDFDoc.InsertFlag.e_none);
+            }
+            finally
+            {
+                document.Unlock();
+            }
+
+            splitDocument.Save(extendedChangedPath.Replace("{0}", item.DocumentNumber.ToString()), pdftron.SDF.SDFDoc.SaveOptions.e_compatibility);
 
             // Interlocked keeps the count correct while parts finish concurrently. The count
             // reported is this call's own increment.

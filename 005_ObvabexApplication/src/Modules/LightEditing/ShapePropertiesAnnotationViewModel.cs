@@ -48,9 +48,10 @@ public class ShapePropertiesAnnotationViewModel : ShapePropertiesViewModelBase
         RaisePropertyChanged(nameof(SelectedStrokeThicknessType));
         RaisePropertyChanged(nameof(AdjustedThickness));
         RaisePropertyChanged(nameof(SelectedStrokeColorType));
-        // IsFillEnabled is computed from the shape type, so it must be raised after the shape type
-        // changes. IsThicknessEnabled is not raised here.
+        // IsFillEnabled and IsThicknessEnabled are computed from the shape type and stroke, so they
+        // must be raised after those change.
         RaisePropertyChanged(nameof(IsFillEnabled));
+        RaisePropertyChanged(nameof(IsThicknessEnabled));
 
         if (selectedShapeType == ShapeType.Rectangle || selectedShapeType == ShapeType.Ellipse)
         {

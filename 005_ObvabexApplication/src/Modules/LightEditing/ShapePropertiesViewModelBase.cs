@@ -114,8 +114,8 @@ public abstract class ShapePropertiesViewModelBase : ViewModelBase
 
         UpdateAnnotationOnShapeTypeChanged(selectedShapeType);
 
-        // IsThicknessEnabled also depends on the shape type but is not raised here.
         RaisePropertyChanged(nameof(IsFillEnabled));
+        RaisePropertyChanged(nameof(IsThicknessEnabled));
     }
 
     private void OnSelectedFillColorTypeChanged(ShapeSelectableFillColorType colorType)
@@ -144,8 +144,9 @@ public abstract class ShapePropertiesViewModelBase : ViewModelBase
             SelectedStrokeThicknessType = ShapeStrokeThicknessType.None;
         }
 
-        // Set stroke thickness type to extra fine if it's none and stroke is not transparent
-        if (colorType != ShapeSelectableStrokeColorType.Transparent && SelectedStrokeThicknessType == ShapeStrokeThicknessType.None)
+        // Set stroke thickness type to extra fine if the stroke was transparent (none, with no
+        // thickness on the tool; a custom slider thickness is none too, and is kept)
+        if (colorType != ShapeSelectableStrokeColorType.Transparent && SelectedStrokeThicknessType == ShapeStrokeThicknessType.None && tool.StrokeThickness == 0)
         {
             // Gives a stroke that was transparent a visible thickness again. This runs before the
             // colour update, so the tool briefly keeps the old colour with the new thickness.
