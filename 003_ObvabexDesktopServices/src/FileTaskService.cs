@@ -101,14 +101,13 @@ namespace Obvabex.Desktop.Services
                 responseContent = await response.Content.ReadAsStringAsync();
             
                 var apiResponse = JsonConvert.DeserializeObject<ApiResponse<FileTaskResponse>>(responseContent);
-                // A null response skips both Success checks, and the later dereference of Data
-                // then throws.
-                if (apiResponse?.Success == false)
+                // A null response, or one without its data or result, counts as not succeeded.
+                if (apiResponse?.Success != true)
                 {
                     _logger.LogError($"Getting task {id} completed, but not succeeded");
                     return false;
                 }
-                if (apiResponse.Data?.Result?.Success == false)
+                if (apiResponse.Data?.Result?.Success != true)
                 {
                     _logger.LogError($"Getting task {id} completed, but not succeeded");
                     return false;
@@ -129,10 +128,12 @@ namespace Obvabex.Desktop.Services
                 // turns report.pdf into report.zip.
                 var extension = Path.GetExtension(outputFileToken);
                 var outputPath = Path.ChangeExtension(task.OutputPath, extension);
+                var created = false;
                 try
                 {
                     using (var stream = File.Create(outputPath))
                     {
+                        created = true;
                         await httpClient.DownloadAsync($"{_settings.FilesApiBasePath}/v1/r2/files/{outputFileToken}", stream, new Progress<double>(value => progress(FileTaskStatus.Downloading, value)), cancellationToken);
                     }
                     progress(FileTaskStatus.Done, 0);
@@ -141,6 +142,9 @@ namespace Obvabex.Desktop.Services
                 catch (Exception e)
                 {
                     _logger.LogError(e, $"Downloading failed for {outputFileToken}");
+                    // A failed or cancelled download leaves no truncated output behind.
+                    if (created)
+                        File.Delete(outputPath);
                     return false;
                 }
             }
@@ -169,9 +173,10 @@ namespace Obvabex.Desktop.Services
         private async Task<string> UploadFileAsync(string path, IProgress<double> progress)
         {
             var extension = Path.GetExtension(path);
-            var uploadUrl = await GetUploadUrlAsync(extension);
+            UploadUrlData uploadUrl = null;
             try
             {
+                uploadUrl = await GetUploadUrlAsync(extension);
                 if (uploadUrl == null)
                 {
                     return null;
@@ -201,7 +206,7 @@ namespace Obvabex.Desktop.Services
             }
             catch (Exception e)
             {
-                _logger.LogError(e, $"Upload failed for {uploadUrl.InputToken} with exception");
+                _logger.LogError(e, $"Upload failed for {uploadUrl?.InputToken} with exception");
                 return null;
             }
         }

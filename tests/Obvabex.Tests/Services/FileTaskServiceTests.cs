@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using DocumentFormat.OpenXml.Packaging;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
@@ -22,14 +24,29 @@ public class FileTaskServiceTests : IDisposable {
 
     public void Dispose() => Directory.Delete(_folder, true);
 
-    private IFileTaskService CreateService() {
+    /// <summary>
+    /// pollBody, if given, answers every task poll in place of the stand-in; filesApiBasePath, if
+    /// given, replaces the configured files API.
+    /// </summary>
+    private IFileTaskService CreateService(string pollBody = null, string filesApiBasePath = null) {
         var config = _servers.Configuration.GetSection(nameof(AppSettings)).Get<AppSettings>();
         var services = new ServiceCollection();
         services.AddLogging();
         services.Configure<AppSettings>(_servers.Configuration.GetSection(nameof(AppSettings)));
-        services.AddHttpClient(Constants.ProServiceHttpClientName, c => c.BaseAddress = new Uri(config.ApiBasePath));
+        if (filesApiBasePath != null)
+            services.PostConfigure<AppSettings>(s => s.FilesApiBasePath = filesApiBasePath);
+        var client = services.AddHttpClient(Constants.ProServiceHttpClientName, c => c.BaseAddress = new Uri(config.ApiBasePath));
+        if (pollBody != null)
+            client.AddHttpMessageHandler(() => new PollAnswer(pollBody));
         services.AddSingleton<IFileTaskService, FileTaskService>();
         return services.BuildServiceProvider().GetRequiredService<IFileTaskService>();
+    }
+
+    private sealed class PollAnswer(string body) : DelegatingHandler {
+        protected override Task<HttpResponseMessage> SendAsync(HttpRequestMessage request, CancellationToken cancellationToken) =>
+            request.Method == HttpMethod.Get && request.RequestUri.AbsolutePath.StartsWith("/tasks/v1/tasks/")
+                ? Task.FromResult(new HttpResponseMessage(HttpStatusCode.OK) { Content = new StringContent(body) })
+                : base.SendAsync(request, cancellationToken);
     }
 
     [Fact]
@@ -66,5 +83,34 @@ public class FileTaskServiceTests : IDisposable {
 
         Assert.False(await CreateService().RunTaskAsync(task, (_, _) => { }, CancellationToken.None));
         Assert.False(File.Exists(task.OutputPath));
+    }
+
+    [Theory]
+    [InlineData("")]
+    [InlineData("null")]
+    [InlineData("{\"success\":true}")]
+    [InlineData("{\"success\":true,\"data\":{}}")]
+    public async Task PollAnswerWithoutResult_ReturnsFalse(string body) {
+        await _servers.ConfigureAsync(new { gateway_timeouts = 0 });
+        var input = Path.Combine(_folder, "letter.docx");
+        File.WriteAllText(input, "any");
+        var task = new FileTask { Path = input, OutputPath = Path.Combine(_folder, "letter.pdf"), Tool = FileTaskTool.WordToPdf };
+
+        Assert.False(await CreateService(pollBody: body).RunTaskAsync(task, (_, _) => { }, CancellationToken.None));
+    }
+
+    [Fact]
+    public async Task UnreachableFilesApi_ReturnsFalse() {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        var closedPort = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        var input = Path.Combine(_folder, "letter.docx");
+        File.WriteAllText(input, "any");
+        var task = new FileTask { Path = input, OutputPath = Path.Combine(_folder, "letter.pdf"), Tool = FileTaskTool.WordToPdf };
+
+        var service = CreateService(filesApiBasePath: $"http://127.0.0.1:{closedPort}/files");
+
+        Assert.False(await service.RunTaskAsync(task, (_, _) => { }, CancellationToken.None));
     }
 }
