@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using pdftron.PDF;
 using pdftron.SDF;
@@ -91,6 +92,10 @@ namespace Obvabex.Desktop.Services
                     CreatePage(filePath, options, doc, bld, writer);
                     // Each document is saved in savePath's folder under its image's name.
                     var pdfPath = Path.Combine(Path.GetDirectoryName(savePath) ?? string.Empty, Path.GetFileNameWithoutExtension(filePath) + ".pdf");
+                    // Images that share a name, e.g. scan.png and scan.jpg, are numbered from the
+                    // second on: scan (2).pdf.
+                    for (var n = 2; savedFiles.Contains(pdfPath, StringComparer.OrdinalIgnoreCase); n++)
+                        pdfPath = Path.Combine(Path.GetDirectoryName(savePath) ?? string.Empty, $"{Path.GetFileNameWithoutExtension(filePath)} ({n}).pdf");
                     doc.Save(pdfPath, SDFDoc.SaveOptions.e_compatibility);
                     savedFiles.Add(pdfPath);
                 }

@@ -44,4 +44,17 @@ public class ImageToPdfConverterTests : IDisposable {
         Assert.Equal(new[] { savePath }, saved);
         Assert.Equal(2, CountImagePages(savePath));
     }
+
+    [Fact]
+    public async Task EachImage_BecomesItsOwnPdf_EvenWhenNamesRepeat() {
+        var images = MakeImages();
+        images.Add(Path.Combine(_folder, "red.jpg"));
+        File.Copy(images[1], images[3]);
+        var options = new ImageConvertOptions(PageSize.Letter, PageOrientation.Landscape, true, MarginSize.NoMargin);
+
+        var saved = await new ImageToPdfConverter().ConvertFromImage(images, Path.Combine(_folder, "out.pdf"), options);
+
+        Assert.Equal(new[] { "red.pdf", "blue.pdf", "red (2).pdf" }.Select(name => Path.Combine(_folder, name)), saved);
+        Assert.All(saved, path => Assert.Equal(1, CountImagePages(path)));
+    }
 }
