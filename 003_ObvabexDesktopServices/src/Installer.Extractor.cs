@@ -30,9 +30,11 @@ namespace Obvabex.Desktop.Services
                 {
                     try
                     {
-                        // On timeout WaitOne returns false and the constructor still returns
-                        // normally with _owned false. Dispose then releases nothing.
+                        // On timeout WaitOne returns false, and the constructor fails rather than
+                        // let the caller go on without the lock.
                         _owned = _globalMutex.WaitOne(timeToWait);
+                        if (!_owned)
+                            throw new TimeoutException("Timed out after " + timeToWait);
                     }
                     catch (AbandonedMutexException)
                     {
@@ -45,6 +47,7 @@ namespace Obvabex.Desktop.Services
             catch (Exception e)
             {
                 Trace.TraceError(e.Message);
+                _globalMutex?.Dispose();
                 // Any failure to create or wait on the mutex reaches the caller as an
                 // InvalidOperationException that carries only the original message.
                 throw new InvalidOperationException("Failed to acquire unpack Mutex, error: " + e.Message);
@@ -57,6 +60,7 @@ namespace Obvabex.Desktop.Services
             // thread does not own it, hence the guard.
             if (_owned)
                 _globalMutex.ReleaseMutex();
+            _globalMutex?.Dispose();
             _globalMutex = null;
         }
 
@@ -104,9 +108,7 @@ namespace Obvabex.Desktop.Services
                 extractor.ExtractPlatform(directory, (ProgressTicker)ticker);
             }
             // Delete previously extracted crc file if it exists
-            string crcFile = directory + "SolidFramework.crc";
-            // The crc path is built by plain concatenation, so directory must already end with a
-            // separator. ExtractPlatform adds one only to its own copy of the path.
+            string crcFile = Path.Combine(directory, "SolidFramework.crc");
             if (System.IO.File.Exists(crcFile))
             {
                 // Clearing the attributes first keeps File.Delete from failing on a read-only
@@ -370,10 +372,9 @@ namespace Obvabex.Desktop.Services
                 // file.
                 Directory.CreateDirectory(directory);
                 {
-                    Stream stream = typeof(SolidFramework.Configuration.Installer).Assembly.GetManifestResourceStream("SolidFramework.commonfiles.compressed");
+                    using Stream stream = typeof(SolidFramework.Configuration.Installer).Assembly.GetManifestResourceStream("SolidFramework.commonfiles.compressed");
                     GZip.Decompress(stream,
                         directory, "commonfiles.compressed", ticker);
-                    stream.Close();
                 }
                 {
                     ExtractPlatform(directory, "nativewindows64.compressed", ticker);
@@ -409,10 +410,9 @@ namespace Obvabex.Desktop.Services
             private static void ExtractPlatform(string directory, string nativeFile, ProgressTicker ticker)
             {
                 // Resource names take the form "SolidFramework." plus the file name.
-                Stream stream = typeof(SolidFramework.Configuration.Installer).Assembly.GetManifestResourceStream($"SolidFramework.{nativeFile}");
+                using Stream stream = typeof(SolidFramework.Configuration.Installer).Assembly.GetManifestResourceStream($"SolidFramework.{nativeFile}");
                 GZip.Decompress(stream,
                     directory, nativeFile, ticker);
-                stream.Close();
             }
         }
     }
