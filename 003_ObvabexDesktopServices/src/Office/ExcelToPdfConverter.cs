@@ -71,6 +71,7 @@ namespace Obvabex.Desktop.Services.Office
         {
             // Stores the original file. The file is actually opened.
             Excel.Workbook original = null;
+            Excel.Workbooks workbooks = null;
 
             bool firstTryResult;
 
@@ -84,13 +85,20 @@ namespace Obvabex.Desktop.Services.Office
                 const string password = "verynice123";
 
                 // Opens the input document. For parameter documentation, see https://msdn.microsoft.com/en-us/library/office/bb178440.aspx
-                original = app.Workbooks.Open(path, false, true, Type.Missing, password, Type.Missing, true, Type.Missing, Type.Missing, Type.Missing, false, Type.Missing, false, Type.Missing, Type.Missing);
+                workbooks = app.Workbooks;
+                original = workbooks.Open(path, false, true, Type.Missing, password, Type.Missing, true, Type.Missing, Type.Missing, Type.Missing, false, Type.Missing, false, Type.Missing, Type.Missing);
                 firstTryResult = true;
             }
             catch (COMException)
             {
                 // Only a COMException counts as a failed open. Other exceptions go to the caller.
                 firstTryResult = false;
+            }
+            finally
+            {
+                // The collection is released too, or Excel can outlive Quit.
+                if (workbooks != null)
+                    Marshal.ReleaseComObject(workbooks);
             }
 
             if (firstTryResult)

@@ -62,6 +62,7 @@ namespace Obvabex.Desktop.Services.Office
         {
             // Stores the original presentation. The presentation is actually opened.
             PowerPoint.Presentation original = null;
+            PowerPoint.Presentations presentations = null;
 
             bool firstTryResult;
 
@@ -72,12 +73,19 @@ namespace Obvabex.Desktop.Services.Office
                 // Gets the fully qualified path - PowerPoint normally requires fully qualified paths
                 string path = Path.GetFullPath(sourcePath);
                 // Opens the input presentation. For parameter documentation, see http://msdn.microsoft.com/zh-cn/library/microsoft.office.interop.powerpoint.presentations.open.aspx
-                original = app.Presentations.Open(path, OfficeCore.MsoTriState.msoTrue, OfficeCore.MsoTriState.msoFalse, OfficeCore.MsoTriState.msoFalse);
+                presentations = app.Presentations;
+                original = presentations.Open(path, OfficeCore.MsoTriState.msoTrue, OfficeCore.MsoTriState.msoFalse, OfficeCore.MsoTriState.msoFalse);
                 firstTryResult = true;
             }
             catch (COMException)
             {
                 firstTryResult = false;
+            }
+            finally
+            {
+                // The collection is released too, or PowerPoint can outlive Quit.
+                if (presentations != null)
+                    Marshal.ReleaseComObject(presentations);
             }
             if (firstTryResult)
             {

@@ -69,6 +69,7 @@ namespace Obvabex.Desktop.Services.Office
         {
             // Stores the original file. The file is actually opened.
             Word.Document original = null;
+            Word.Documents docs = null;
 
             bool firstTryResult;
 
@@ -76,7 +77,7 @@ namespace Obvabex.Desktop.Services.Office
             // locals and Missing.
             try
             {
-                Word.Documents docs = app.Documents;
+                docs = app.Documents;
 
                 // Gets the fully qualified path - Word normally requires fully qualified paths
                 object path = Path.GetFullPath(sourcePath);
@@ -95,6 +96,12 @@ namespace Obvabex.Desktop.Services.Office
             catch (COMException)
             {
                 firstTryResult = false;
+            }
+            finally
+            {
+                // The collection is released too, or Word can outlive Quit.
+                if (docs != null)
+                    Marshal.ReleaseComObject(docs);
             }
 
             if (firstTryResult)
