@@ -42,13 +42,15 @@ public class UserSettings: ApplicationSettingsBase
             catch (ConfigurationErrorsException ex)
             {
                 string filename = null;
+                var error = ex;
                 // Walks inner configuration errors until one names the file, so the message can
-                // point at the corrupted settings file; filename stays null if none does.
-                while (ex != null && (filename = ex.Filename) == null)
+                // point at the corrupted settings file; filename stays null if none does, and the
+                // original error is kept as the cause.
+                while (error != null && (filename = error.Filename) == null)
                 {
-                    ex = ex.InnerException as ConfigurationErrorsException;
+                    error = error.InnerException as ConfigurationErrorsException;
                 }
-                throw new Exception($"The settings file '{filename ?? "<unknown>"}' seems to be corrupted", ex);
+                throw new Exception($"The settings file '{filename ?? "<unknown>"}' seems to be corrupted", error ?? ex);
             }
 
             // A missing value reads as true, so a fresh or reset settings store is treated as
