@@ -111,8 +111,8 @@ public class SingleInstanceManager : IDisposable
             IntPtr.Zero,
             SendCallback,
             UIntPtr.Zero);
-        // Blocks until a window replies through SendCallback.
-        _slim.Wait();
+        // Blocks until a window replies through SendCallback, or 10 seconds when none does.
+        _slim.Wait(TimeSpan.FromSeconds(10));
         _mutex.ReleaseMutex();
     }
 

@@ -89,9 +89,8 @@ public class NotificationService : INotificationService
     {
         new ToastModel
         {
-            // Unlike the conversion toast, this text is not formatted, so a {0} placeholder in the
-            // resource would be shown as written.
-            ParagraphText = Resource.ProcessingToastMessage,
+            // ProcessingToastMessage is a format string whose {0} receives a newline.
+            ParagraphText = string.Format(Resource.ProcessingToastMessage, Environment.NewLine),
             ShowActualProgress = false,
             ToastType = ToastTypeEnum.Action | ToastTypeEnum.ProgressBar | ToastTypeEnum.OneLine | ToastTypeEnum.Info,
             ActionText = Resource.Cancel,

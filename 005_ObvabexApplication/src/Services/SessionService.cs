@@ -120,6 +120,11 @@ public class SessionService : ViewModelBase, ISessionService
                     _trackingService.TrackAsync(Event.User.LoggedOut((int)LogoutReason.Unauthorised));
                 }
             }
+            catch (PingException)
+            {
+                // Offline or the host name does not resolve: the update is skipped as for a failed
+                // ping.
+            }
             finally
             {
                 // Runs on every path, including early return and exceptions, so bindings always

@@ -104,9 +104,8 @@ namespace Obvabex.Application.ViewModels
             VerifyTwoFactorCommand = new AsyncCommand(VerifyTwoFactorAsync, CanExecute);
             CloseCommand = new RelayCommand(Close);
 
-            // Seeded from IsProUser here, but later AuthenticationChanged messages overwrite it
-            // with IsAuthenticated.
-            UpsellModel.IsAuthenticated = sessionService.IsProUser;
+            // Seeded here; later AuthenticationChanged messages refresh it.
+            UpsellModel.IsAuthenticated = sessionService.IsAuthenticated;
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Register<MessengerNotification<bool>>(this, NotificationMessageReceived);
         }
 

@@ -877,6 +877,8 @@ namespace Obvabex.Application.ViewModels
                     if (result == CloseReason.ClosingButton)
                     {
                         SaveFile(null);
+                        // A failed save keeps IsDocChanged and shows its toast; the tab stays open.
+                        if (IsDocChanged) return;
                     }
                     ClosePDF();
                 }
@@ -897,12 +899,12 @@ namespace Obvabex.Application.ViewModels
                 // Unprotected ones pass an empty string.
                 string password = IsCurrentDocumentProtected ? new NetworkCredential(string.Empty, _password).Password : string.Empty;
                 PrintResult result = _printService.Print(filePath, password, _filePath, currentPageNumber, selectedPageNumbers);
-                bool isSuccess = result != PrintResult.Failed;
-                string errorReason = result == PrintResult.Failed ? string.Empty : result.ToString();
+                bool isFailed = result != PrintResult.Completed;
+                string errorReason = isFailed ? result.ToString() : string.Empty;
                 // A print cancelled by the user is not tracked.
                 if (IsCurrentDocumentTracked && result != PrintResult.Canceled)
                 {
-                    TrackEventAsyncCommand.Execute(Event.Document.Printed(trigger, CurrentOpenedDocument.Doc.GetPageCount(), isSuccess, errorReason));
+                    TrackEventAsyncCommand.Execute(Event.Document.Printed(trigger, CurrentOpenedDocument.Doc.GetPageCount(), isFailed, errorReason));
                 }
             }
         }

@@ -84,8 +84,11 @@ namespace Obvabex.Application.ViewModels
                 // Matching is a case-insensitive substring test done by lowering both sides, e.g.
                 // "Report" matches "annual_report.pdf".
                 var result = (await Task.Run(() => _recentFileService.GetRecent(MAX_FILES))).Where(w => w.Filename.ToLower().Contains(filterInput.ToLower()));
-                FileList.Clear();
-                FileList.AddRange(result);
+                lock (_lock)
+                {
+                    FileList.Clear();
+                    FileList.AddRange(result);
+                }
             }
         }
 
@@ -113,14 +116,17 @@ namespace Obvabex.Application.ViewModels
         }
 
         /// <summary>
-        /// Clear then AddRange leaves a short window where the list is empty, and a concurrent
-        /// filter and refresh can interleave their results.
+        /// Clear and AddRange run under the synchronization lock; a concurrent filter and refresh
+        /// still race, so the one that finishes last fills the list.
         /// </summary>
         private async Task RefreshRecentFilesListAsync(bool forceReload = false)
         {
             var result = await Task.Run(() => _recentFileService.GetRecent(MAX_FILES, forceReload));
-            FileList.Clear();
-            FileList.AddRange(result);
+            lock (_lock)
+            {
+                FileList.Clear();
+                FileList.AddRange(result);
+            }
         }
     }
 }

@@ -710,8 +710,9 @@ namespace Obvabex.Application.ViewModels
                             }
                             else if (result == CloseReason.ClosingButton)
                             {
-                                // Save changes
+                                // Save changes; a failed save keeps IsDocChanged and stops the close.
                                 document.SaveFile();
+                                if (document.IsDocChanged) return;
                                 document.IsChangedDocDiscardedOrSaved = true;
                                 TryCloseWindow(true);
                             }

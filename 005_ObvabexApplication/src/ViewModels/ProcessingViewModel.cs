@@ -93,14 +93,14 @@ namespace Obvabex.Application.ViewModels
 
         /// <summary>
         /// Unread only while the toast is visible and its tab is not selected; reading this
-        /// dereferences the parent, so a parentless instance throws here unless a progress bar
-        /// short-circuits it.
+        /// dereferences the parent, so a parentless instance throws here unless a shown progress
+        /// bar short-circuits it.
         /// </summary>
         public bool IsToastUnread
         {
             get
             {
-                return HasProgressBar || (_isToastUnread && _isToastVisible && !_parent.IsSelected);
+                return (HasProgressBar && _isToastVisible) || (_isToastUnread && _isToastVisible && !_parent.IsSelected);
             }
             // The setter raises change only for this property; a change of IsToastVisible or of
             // tab selection is not re-announced here.

@@ -258,7 +258,7 @@ namespace Obvabex.Application.ViewModels
 
                 // The worker may still be filling the list, so the count is checked before
                 // indexing by CurrentCount - 1.
-                if (_highlightsList.Count >= CurrentCount - 1)
+                if (_highlightsList.Count >= CurrentCount)
                 {
                     var hlt = _highlightsList[CurrentCount - 1];
                     Highlight(hlt, PDFViewControl);
@@ -279,7 +279,7 @@ namespace Obvabex.Application.ViewModels
                     CurrentCount = FoundCount;
                 }
 
-                if (_highlightsList.Count >= CurrentCount - 1)
+                if (_highlightsList.Count >= CurrentCount)
                 {
                     var hlt = _highlightsList[CurrentCount - 1];
                     Highlight(hlt, PDFViewControl);

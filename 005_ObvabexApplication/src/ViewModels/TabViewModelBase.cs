@@ -58,11 +58,9 @@ namespace Obvabex.Application.ViewModels
             {
                 return _notification;
             }
-            // The setter ignores its value and always stores null, raising a change notification
-            // when the notification was set.
             set
             {
-                Set(ref _notification, null);
+                Set(ref _notification, value);
             }
         }
 

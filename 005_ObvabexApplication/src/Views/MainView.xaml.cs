@@ -188,11 +188,11 @@ namespace Obvabex.Application.Views
         {
             // wait until the template loaded
             // IE fix: while waiting the user can already open a new sub window. That can lead to crashes if we open the same window multiple times
+            await _templateAppliedTask.Task;
+            // Closing and clearing happens after this await, so a second request arriving during
+            // the wait closes the first one's window and cannot leave two open.
             _openChildWindows.ForEach(w => w.Close());
             _openChildWindows.Clear();
-            // Closing and clearing happens before this await, so a second request arriving during
-            // the wait cannot leave two copies of a window open.
-            await _templateAppliedTask.Task;
             _openChildWindows.Add(newWindow);
 
             _ = Window.GetWindow(this).ShowChildWindowAsync(newWindow, this.PART_MetroActiveDialogContainer);
@@ -206,9 +206,9 @@ namespace Obvabex.Application.Views
         {
             // wait until the template loaded
             // IE fix: while waiting the user can already open a new sub window. That can lead to crashes if we open the same window multiple times
+            await _templateAppliedTask.Task;
             _openChildWindows.ForEach(w => w.Close());
             _openChildWindows.Clear();
-            await _templateAppliedTask.Task;
             _openChildWindows.Add(newWindow);
 
             return await Window.GetWindow(this).ShowChildWindowAsync<T>(newWindow, this.PART_MetroActiveDialogContainer);
@@ -249,7 +249,7 @@ namespace Obvabex.Application.Views
                 string[] data = e.Data.GetData(DataFormats.FileDrop) as string[];
 
                 BatchProcessViewModel batchProcessViewModel = null;
-                if (this.ViewModel.SelectedTab is BatchProcessViewModel model)
+                if (this.ViewModel?.SelectedTab is BatchProcessViewModel model)
                 {
                     batchProcessViewModel = model;
                 }

@@ -41,4 +41,11 @@ public class NotificationTests : IDisposable {
         Assert.True(cancelled);
         Assert.Equal((ToastTypeEnum.OneLine | ToastTypeEnum.Error, "Simple"), (_toasts[3].ToastType, _toasts[3].ParagraphText));
     }
+
+    [Fact]
+    public void ExportProcessing_ShowsTheProcessingMessageFilledIn() {
+        new NotificationService(new DocumentStorageService()).NotifyExportProcessing(_tab, () => { });
+
+        Assert.DoesNotContain("{0}", Assert.Single(_toasts).ParagraphText);
+    }
 }

@@ -55,6 +55,18 @@ public class SessionTests : IDisposable {
     }
 
     [Fact]
+    public async Task NetworkCheckedUpdate_WhenTheHostDoesNotResolve_IsSkippedQuietly() {
+        InstallPrincipal();
+        ((UserPrincipal)Thread.CurrentPrincipal).Identity = new UserIdentity(new LocalUser("42", "sam@example.com", SubscriptionStatus.Canceled, true));
+        var session = _provider.GetRequiredService<ISessionService>();
+
+        await session.UpdateAuthenticationStateAsync(checkNetwork: true);
+
+        Assert.True(session.IsAuthenticated);
+        Assert.True(Assert.Single(_authenticationChanges).Content);
+    }
+
+    [Fact]
     public async Task RefreshRefusedByTheServer_LogsTheUserOut_AndTellsTheApp() {
         InstallPrincipal();
         var auth = new AuthApp(_servers);

@@ -76,7 +76,7 @@ class ControlAdorner : Adorner
     {
         Point position = new Point();
         var adornerSize = AdornedElement.RenderSize;
-        var controlSize = _child.RenderSize;
+        var controlSize = _child.DesiredSize;
         // For any other adorning type the child stays at (0,0).
         if (_adorningType == typeof(SearchFloatingPanelView))
         {
