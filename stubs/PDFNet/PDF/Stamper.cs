@@ -8,8 +8,7 @@ public class Stamper : IDisposable
 {
     public enum SizeType
     {
-        e_relative_scale = 1,
-        e_absolute_size = 2
+        e_relative_scale = 1
     }
 
     public enum TextAlignment
@@ -30,7 +29,6 @@ public class Stamper : IDisposable
         e_vertical_top = 1
     }
 
-    private readonly SizeType _sizeType;
     private readonly double _size;
     private string _fontFamily = FontResolver.DefaultFace;
     private XColor _color = XColors.Black;
@@ -41,12 +39,11 @@ public class Stamper : IDisposable
     private double _y;
 
     /// <summary>
-    /// A relative scale is a share of the page width for the text height, as the callers' 0.025
-    /// (about 15 points on a Letter page); an absolute size is a height in points.
+    /// The relative scale is a share of the page width for the text height, as the callers' 0.025
+    /// (about 15 points on a Letter page).
     /// </summary>
     public Stamper(SizeType size_type, double a, double b)
     {
-        _sizeType = size_type;
         _size = a;
     }
 
@@ -89,7 +86,7 @@ public class Stamper : IDisposable
             var page = doc.GetPage(pageNumber).PdfPage;
             var width = page.Width.Point;
             var height = page.Height.Point;
-            var font = new XFont(_fontFamily, _sizeType == SizeType.e_relative_scale ? _size * width : _size);
+            var font = new XFont(_fontFamily, _size * width);
             using (var gfx = XGraphics.FromPdfPage(page, _asBackground ? XGraphicsPdfPageOptions.Prepend : XGraphicsPdfPageOptions.Append))
             {
                 var textSize = gfx.MeasureString(src_txt, font);
