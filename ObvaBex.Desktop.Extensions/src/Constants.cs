@@ -16,7 +16,7 @@ public static class Constants {
     /// The per-user roaming folder of the program, ending in a separator. Callers create it before
     /// writing.
     /// </summary>
-    public static string PathToLocalAppData { get; } =
+    public static string PathToRoamingFolder { get; } =
         Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create), "Obvabex") + Path.DirectorySeparatorChar;
 
     private static string CreateFolder(string parent) {

@@ -8,7 +8,7 @@ namespace ObvaBex.Desktop.Tracking;
 /// </summary>
 public class LocalTokenManager : TokenManager
 {
-    private readonly string _obvaBexTokenPath = Constants.PathToLocalAppData + ".localToken";
+    private readonly string _obvaBexTokenPath = Constants.PathToRoamingFolder + ".localToken";
 
     /// <summary>
     /// Every failure path still yields a token, falling back to a fresh one that is not saved, so
@@ -50,7 +50,7 @@ public class LocalTokenManager : TokenManager
         {
             // Creating the folder first lets the write succeed on a first run where the folder
             // does not exist yet.
-            Directory.CreateDirectory(Constants.PathToLocalAppData);
+            Directory.CreateDirectory(Constants.PathToRoamingFolder);
             File.WriteAllText(_obvaBexTokenPath, token);
             File.SetAttributes(_obvaBexTokenPath, FileAttributes.Hidden);
         }

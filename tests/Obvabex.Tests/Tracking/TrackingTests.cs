@@ -150,7 +150,7 @@ public class TrackingTests : IDisposable {
         var token = new LocalTokenManager().GetToken();
 
         Assert.Equal(token, new LocalTokenManager().GetToken());
-        Assert.Equal(token, File.ReadAllText(Constants.PathToLocalAppData + ".localToken"));
+        Assert.Equal(token, File.ReadAllText(Constants.PathToRoamingFolder + ".localToken"));
     }
 
     private sealed class TrackingSettings : ApplicationSettingsBase {
