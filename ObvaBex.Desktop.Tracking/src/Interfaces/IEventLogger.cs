@@ -5,6 +5,6 @@ namespace ObvaBex.Desktop.Tracking.Interfaces
     /// <summary>
     /// Implementations receive the event together with the base address stored beside it.
     /// </summary>
-    void Log(AnalyticsEvent message, string baseAdress);
+    void Log(AnalyticsEvent message, string baseAddress);
   }
 }
