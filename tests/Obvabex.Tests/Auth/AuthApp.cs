@@ -13,7 +13,7 @@ using Obvabex.Desktop.Services.Interfaces;
 namespace Obvabex.Tests.Auth;
 
 /// <summary>
-/// Part 002 wired as App.ConfigureServices wires it (options, the Keycloak and ProService named
+/// The Auth project wired as App.ConfigureServices wires it (options, the Keycloak and ProService named
 /// clients with their handlers, the services; without the retry policy), against the stand-in
 /// servers. The browser is a stand-in that follows the sign-in pages back to the loopback listener.
 /// Off Windows, DPAPI is missing, so a plain JSON cache takes CacheService's place.
@@ -121,7 +121,7 @@ public sealed class AuthApp {
 
     /// <summary>
     /// Opens the sign-in page the program hands over and follows its redirect back to the program's
-    /// loopback listener. 002 drops the port of the sign-in address (UriBuilder Port = -1), so the
+    /// loopback listener. AuthenticationService drops the port of the sign-in address (UriBuilder Port = -1), so the
     /// stand-in server's port is put back first.
     /// </summary>
     public sealed class BrowserStandIn : IUtilitiesService {
