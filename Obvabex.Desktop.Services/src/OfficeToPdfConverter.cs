@@ -64,13 +64,11 @@ namespace Obvabex.Desktop.Services
         private Task<bool> RunSTAThread(Func<bool> action)
         {
             var tsc = new TaskCompletionSource<bool>();
-            var status = false;
             var thread = new Thread(() =>
             {
                 try
                 {
-                    status = action();
-                    tsc.TrySetResult(status);
+                    tsc.TrySetResult(action());
                 }
                 catch (Exception e)
                 {
