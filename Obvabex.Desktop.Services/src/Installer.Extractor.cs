@@ -73,7 +73,7 @@ namespace Obvabex.Desktop.Services
         internal static IDisposable CreateCrossProcessLock()
         {
             // Waits up to two minutes for another process to finish unpacking.
-            return new ProcessLock(TimeSpan.FromMinutes(DefaultTimoutInMinutes));
+            return new ProcessLock(TimeSpan.FromMinutes(DefaultTimeoutInMinutes));
         }
 
         internal static IDisposable CreateCrossProcessLock(TimeSpan timespan)
@@ -81,7 +81,7 @@ namespace Obvabex.Desktop.Services
             return new ProcessLock(timespan);
         }
 
-        private static int DefaultTimoutInMinutes = 2;
+        private static int DefaultTimeoutInMinutes = 2;
     }
 
     /// <summary>
