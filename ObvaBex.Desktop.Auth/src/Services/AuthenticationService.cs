@@ -86,7 +86,7 @@ namespace ObvaBex.Desktop.Auth.Services
 
         public async Task LoginWithPasswordAsync(string username, string password)
         {
-            var directGrantRequest = new DirectGrandRequest
+            var directGrantRequest = new DirectGrantRequest
             {
                 Password = password,
                 ClientId = _settings.ClientId,

@@ -2,7 +2,7 @@ using Newtonsoft.Json;
 
 namespace ObvaBex.Desktop.Auth.Models;
 
-internal class DirectGrandRequest
+internal class DirectGrantRequest
 {
     [JsonProperty("username")]
     public string Username { get; set; }
