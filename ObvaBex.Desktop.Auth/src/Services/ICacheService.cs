@@ -7,7 +7,7 @@ namespace ObvaBex.Desktop.Auth.Services;
 /// </summary>
 public interface ICacheService
 {
-    void SaveFileContent<T>(T content, string userDataFilePath);
-    T ReadFileContent<T>(string userDataFilePath);
-    Task<T> ReadFileContentAsync<T>(string authDataFilePath);
+    void SaveFileContent<T>(T content, string filePath);
+    T ReadFileContent<T>(string filePath);
+    Task<T> ReadFileContentAsync<T>(string filePath);
 }
