@@ -69,10 +69,10 @@ namespace ObvaBex.Desktop.Auth.Services
             {
                 // A named system mutex serialises refreshes across processes. It is taken once, by
                 // WaitOne, and released once in finally.
-                using var semaphore = new Mutex(false, "Obvabex.GetTokenAsync");
+                using var mutex = new Mutex(false, "Obvabex.GetTokenAsync");
                 try
                 {
-                    semaphore.WaitOne();
+                    mutex.WaitOne();
                     //Assert that the token is not null and is valid
                     if (activeToken != null && activeToken.RefreshIsValid())
                     {
@@ -93,7 +93,7 @@ namespace ObvaBex.Desktop.Auth.Services
                 }
                 finally
                 {
-                    semaphore.ReleaseMutex();
+                    mutex.ReleaseMutex();
                     tsc.TrySetResult(true);
                 }
             }, CancellationToken.None, TaskCreationOptions.None, TaskScheduler.FromCurrentSynchronizationContext());
