@@ -744,7 +744,7 @@ namespace ObvaBex.Desktop.Auth.Services
         {
             var appLink = await GetAppLink(AppLinkAction.ShowProfile, forceRefresh);
             // Any section not listed falls back to the profile section.
-            var section2 = section switch
+            var sectionParameter = section switch
             {
                 ProfileAppLinkSection.Password => "&s=password",
                 ProfileAppLinkSection.BillingSubscription => "&s=billing-subscription",
@@ -755,7 +755,7 @@ namespace ObvaBex.Desktop.Auth.Services
                 ProfileAppLinkSection.ProOptions => "&s=pro-options",
                 _ => "&s=profile",
             };
-            return new Uri(appLink + section2);
+            return new Uri(appLink + sectionParameter);
         }
 
         public async Task<Uri> GetPaymentAppLink(string redirectUrl = "http://127.0.0.1:44350/", bool forceRefresh = false)
