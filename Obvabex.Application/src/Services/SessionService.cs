@@ -60,11 +60,11 @@ public class SessionService : ViewModelBase, ISessionService
     {
         get
         {
-            string userNameFirstLetter = Thread.CurrentPrincipal?.Identity?.Name;
+            string userName = Thread.CurrentPrincipal?.Identity?.Name;
             // Whitespace-only names give an empty letter; otherwise e.g. "maria" gives "M".
-            if (string.IsNullOrWhiteSpace(userNameFirstLetter) == false && userNameFirstLetter.Length > 0)
+            if (string.IsNullOrWhiteSpace(userName) == false && userName.Length > 0)
             {
-                return userNameFirstLetter.Substring(0, 1).ToUpperInvariant();
+                return userName.Substring(0, 1).ToUpperInvariant();
             }
             return string.Empty;
         }
