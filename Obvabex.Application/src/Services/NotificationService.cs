@@ -196,7 +196,7 @@ public class NotificationService : INotificationService
     {
         // Shows just the total when every file succeeded, e.g. "5", and otherwise successes over
         // total, e.g. "3 / 5".
-        var unsuccessful = filesCount == filesProcessedSuccessfully ? $"{filesCount}" : $"{filesProcessedSuccessfully} / {filesCount}";
+        var successCountText = filesCount == filesProcessedSuccessfully ? $"{filesCount}" : $"{filesProcessedSuccessfully} / {filesCount}";
 
         var toast = new ToastModel
         {
@@ -214,14 +214,14 @@ public class NotificationService : INotificationService
             },
             ParagraphText = (sidePanel) switch
             {
-                SidePanelType.BatchCompress => filesCount == 1 ? Resource.BatchCompress_Completed_One : string.Format(Resource.BatchCompress_Completed_More, unsuccessful),
-                SidePanelType.BatchConvert => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, unsuccessful),
-                SidePanelType.BatchConvertOfficeToPdf => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, unsuccessful),
-                SidePanelType.BatchLock => filesCount == 1 ? Resource.BatchProtect_Completed_One : string.Format(Resource.BatchProtect_Completed_More, unsuccessful),
-                SidePanelType.BatchUnlock => filesCount == 1 ? Resource.BatchUnprotect_Completed_One : string.Format(Resource.BatchUnprotect_Completed_More, unsuccessful),
-                SidePanelType.BatchMerge => string.Format(Resource.BatchMerge_Completed_More, unsuccessful),
-                SidePanelType.BatchImageToPdf => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, unsuccessful),
-                SidePanelType.BatchPdfToImage => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, unsuccessful),
+                SidePanelType.BatchCompress => filesCount == 1 ? Resource.BatchCompress_Completed_One : string.Format(Resource.BatchCompress_Completed_More, successCountText),
+                SidePanelType.BatchConvert => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, successCountText),
+                SidePanelType.BatchConvertOfficeToPdf => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, successCountText),
+                SidePanelType.BatchLock => filesCount == 1 ? Resource.BatchProtect_Completed_One : string.Format(Resource.BatchProtect_Completed_More, successCountText),
+                SidePanelType.BatchUnlock => filesCount == 1 ? Resource.BatchUnprotect_Completed_One : string.Format(Resource.BatchUnprotect_Completed_More, successCountText),
+                SidePanelType.BatchMerge => string.Format(Resource.BatchMerge_Completed_More, successCountText),
+                SidePanelType.BatchImageToPdf => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, successCountText),
+                SidePanelType.BatchPdfToImage => filesCount == 1 ? Resource.BatchConvert_Completed_One : string.Format(Resource.BatchConvert_Completed_More, successCountText),
             },
         };
 
