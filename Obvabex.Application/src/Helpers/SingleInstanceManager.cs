@@ -1,5 +1,4 @@
 using System;
-using System.IO;
 using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -61,7 +60,7 @@ public class SingleInstanceManager : IDisposable
 
     readonly Guid _appGuid;
     private IntPtr _hWndMain = IntPtr.Zero;
-    private readonly SemaphoreSlim _slim = new(0, 1);
+    private readonly SemaphoreSlim _mainWindowFound = new(0, 1);
     private bool _owned;
     private Mutex _mutex;
     private HwndSource _hWndSource;
@@ -76,7 +75,7 @@ public class SingleInstanceManager : IDisposable
         if (lResult == UWM_ARE_YOU_ME)
         {
             _hWndMain = hWnd;
-            _slim.Release();
+            _mainWindowFound.Release();
         }
     }
 
@@ -112,7 +111,7 @@ public class SingleInstanceManager : IDisposable
             SendCallback,
             UIntPtr.Zero);
         // Blocks until a window replies through SendCallback, or 10 seconds when none does.
-        _slim.Wait(TimeSpan.FromSeconds(10));
+        _mainWindowFound.Wait(TimeSpan.FromSeconds(10));
         _mutex.ReleaseMutex();
     }
 
@@ -209,7 +208,6 @@ public class SingleInstanceManager : IDisposable
         if (_hWndMain != IntPtr.Zero)
         {
             IntPtr mem = IntPtr.Zero, cbptr = IntPtr.Zero;
-            MemoryStream ms = null;
             try
             {
                 var packet = new ArgumentsPacket { AppGuid = _appGuid, Arguments = args };
@@ -246,8 +244,6 @@ public class SingleInstanceManager : IDisposable
                 {
                     Marshal.FreeCoTaskMem(cbptr);
                 }
-
-                ms?.Close();
             }
         }
     }
@@ -258,7 +254,7 @@ public class SingleInstanceManager : IDisposable
     /// </summary>
     IntPtr MessageHook(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
     {
-        IntPtr hwndWindow = IntPtr.Zero;
+        IntPtr result = IntPtr.Zero;
 
         handled = false;
         if (msg == WM_COPYDATA)
@@ -277,7 +273,7 @@ public class SingleInstanceManager : IDisposable
                     {
                         handled = true;
                         ArgumentsReceived?.Invoke(pkt.Arguments);
-                        hwndWindow = new IntPtr(1);
+                        result = new IntPtr(1);
                     }
                 }
                 catch
@@ -288,11 +284,11 @@ public class SingleInstanceManager : IDisposable
         }
         else if (msg == UWM_ARE_YOU_ME)
         {
-            hwndWindow = (IntPtr)UWM_ARE_YOU_ME;
+            result = (IntPtr)UWM_ARE_YOU_ME;
             handled = true;
         }
 
-        return hwndWindow;
+        return result;
     }
 
     /// <summary>
