@@ -12,11 +12,11 @@ public static class TextBlockLinks
     /// each, in dictionary order. Tags must appear in the text in that same order. "Read
     /// &lt;TermsLink&gt;terms&lt;/TermsLink&gt; now" gives "Read ", a link "terms", then " now".
     /// </summary>
-    public static void SetFormattedText(this TextBlock blocks,
+    public static void SetFormattedText(this TextBlock textBlock,
         string input,
         Dictionary<string, string> links)
     {
-        blocks.Inlines.Clear();
+        textBlock.Inlines.Clear();
         int plainTextStart = 0;
         foreach (var link in links)
         {
@@ -28,14 +28,14 @@ public static class TextBlockLinks
             {
                 if (linkStart > plainTextStart)
                 {
-                    blocks.Inlines.Add(new Run(input.Substring(plainTextStart, linkStart - plainTextStart)));
+                    textBlock.Inlines.Add(new Run(input.Substring(plainTextStart, linkStart - plainTextStart)));
                 }
 
-                var url = new Hyperlink(new Run(input.Substring(linkStart + linkTag.Length,
+                var hyperlink = new Hyperlink(new Run(input.Substring(linkStart + linkTag.Length,
                     linkEnd - linkStart - linkTag.Length)));
                 // new Uri throws unless the value is an absolute URI.
-                ButtonProperties.SetNavigateUri(url, new Uri(link.Value));
-                blocks.Inlines.Add(url);
+                ButtonProperties.SetNavigateUri(hyperlink, new Uri(link.Value));
+                textBlock.Inlines.Add(hyperlink);
 
                 plainTextStart = linkEnd + linkEndTag.Length;
             }
@@ -43,7 +43,7 @@ public static class TextBlockLinks
 
         if (plainTextStart < input.Length)
         {
-            blocks.Inlines.Add(new Run(input.Substring(plainTextStart)));
+            textBlock.Inlines.Add(new Run(input.Substring(plainTextStart)));
         }
     }
 }
