@@ -70,7 +70,7 @@ namespace Obvabex.Application.Services.Conversion
             }
 
             result.IsFailed = false;
-            (result.ConvertedDocument as ConvertedPdf)!.ConvertedFilePath = convertedFileInfo.FilePath;
+            result.ConvertedDocument.ConvertedFilePath = convertedFileInfo.FilePath;
             // The marker is checked after ConvertedFilePath is set, so a failed Excel result still
             // carries the marker as its path.
             if ((result.ConvertedDocument as ConvertedPdf)!.ConversionMode == PdfConversionToMode.Xlsx &&
