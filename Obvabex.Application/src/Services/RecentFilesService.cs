@@ -106,7 +106,7 @@ public class RecentFilesService : IRecentFilesService
     {
         AddNewInMem(fullPath);
 
-        SaveRecentDocuments(RecentFiles.ToArray());;
+        SaveRecentDocuments(RecentFiles.ToArray());
 
         _messengerInstance.Send<MessengerNotification<bool>>(new MessengerNotification<bool>(
             false, MessengerEnum.ReloadRecentFiles));
