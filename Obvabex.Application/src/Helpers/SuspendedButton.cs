@@ -52,14 +52,14 @@ public class SuspendedButton : Button
     /// </summary>
     protected override async void OnClick()
     {
-        var beforeCommand = this.BeforeCommand != null;
-        if (beforeCommand)
+        var stopClick = this.BeforeCommand != null;
+        if (stopClick)
         {
-            beforeCommand = await this.BeforeCommand();
+            stopClick = await this.BeforeCommand();
         }
 
         // stopped from executing the command.
-        if (beforeCommand)
+        if (stopClick)
         {
             return;
         }
