@@ -6,8 +6,8 @@ namespace Obvabex.Application.Services
 {
     public interface IModalService
     {
-        void Open(object sender, Modal modal, string trigger = null, Action<CloseReason> reason = null);
-        void Open(object sender, object target, Modal modal, string trigger = null, Action<CloseReason> reason = null);
+        void Open(object sender, Modal modal, string trigger = null, Action<CloseReason> callback = null);
+        void Open(object sender, object target, Modal modal, string trigger = null, Action<CloseReason> callback = null);
         /// <summary>
         /// Every parameter after modal is optional and defaults to null, so callers pass only the
         /// callbacks they need.

@@ -17,16 +17,16 @@ public class ModalService : IModalService
         _trackingService = trackingService;
     }
 
-    public void Open(object sender, Models.Modal modal, string? trigger = null, Action<CloseReason>? reason = null)
+    public void Open(object sender, Models.Modal modal, string? trigger = null, Action<CloseReason>? callback = null)
     {
-        Open(sender, null, modal, trigger, reason);
+        Open(sender, null, modal, trigger, callback);
     }
 
     /// <summary>
     /// Supplying a close callback turns the call into a messenger-driven two-action dialog; without
     /// one, a child window view is chosen and opened.
     /// </summary>
-    public void Open(object sender, object? target, Models.Modal modal, string? trigger = null, Action<CloseReason>? reason = null)
+    public void Open(object sender, object? target, Models.Modal modal, string? trigger = null, Action<CloseReason>? callback = null)
     {
         // Tracking happens before either path, so an Opened event is recorded even when the view
         // switch below throws for an unsupported modal.
@@ -36,7 +36,7 @@ public class ModalService : IModalService
             _trackingService.Track(Event.Modal.Opened(modalDescription, trigger));
         }
 
-        if (reason != null)
+        if (callback != null)
         {
             // Nps has its own window message; every other modal with a callback goes through the
             // generic two-action window.
@@ -77,7 +77,7 @@ public class ModalService : IModalService
                 _ => null,
             };
 
-            var messengerModal = new MessengerNotificationAction<object, CloseReason>(sender, messengerEnum, modalInfo, reason);
+            var messengerModal = new MessengerNotificationAction<object, CloseReason>(sender, messengerEnum, modalInfo, callback);
             GalaSoft.MvvmLight.Messaging.Messenger.Default.Send(messengerModal);
             // Returning here keeps a callback-driven modal from also being opened as a child
             // window.
