@@ -89,7 +89,7 @@ public class SplitViewModel : GridViewToolViewModelBase
     /// </summary>
     public override void CompositionChanged()
     {
-        var stuffList = new List<SplitModel>();
+        var splitItems = new List<SplitModel>();
         var startPage = 1;
         foreach (var thumbnail in _thumbnails.ThumbnailList)
         {
@@ -97,10 +97,10 @@ public class SplitViewModel : GridViewToolViewModelBase
             // next range.
             if (thumbnail.IsSplitSelected && thumbnail.PageNumber > 1)
             {
-                stuffList.Add(new SplitModel
+                splitItems.Add(new SplitModel
                 {
                     DocumentName = Path.GetFileNameWithoutExtension(_thumbnails.Parent.CurrentOpenedDocument.FilePath),
-                    DocumentNumber = stuffList.Count + 1,
+                    DocumentNumber = splitItems.Count + 1,
                     StartPage = startPage,
                     EndPage = thumbnail.PageNumber - 1,
                     CanBeRemoved = startPage > 1,
@@ -113,10 +113,10 @@ public class SplitViewModel : GridViewToolViewModelBase
         // Only then does the trailing range run to the highest page number.
         if (_thumbnails.ThumbnailList.Count(x => x.IsSplitSelected) > 0)
         {
-            stuffList.Add(new SplitModel
+            splitItems.Add(new SplitModel
             {
                 DocumentName = Path.GetFileNameWithoutExtension(_thumbnails.Parent.CurrentOpenedDocument.FilePath),
-                DocumentNumber = stuffList.Count + 1,
+                DocumentNumber = splitItems.Count + 1,
                 StartPage = startPage,
                 EndPage = _thumbnails.ThumbnailList.Max(x => x.PageNumber),
                 CanBeRemoved = startPage > 1,
@@ -125,7 +125,7 @@ public class SplitViewModel : GridViewToolViewModelBase
 
         // The diff keeps unchanged rows, so the list view does not rebuild rows that stayed the
         // same.
-        Items.ReplaceDiff(stuffList);
+        Items.ReplaceDiff(splitItems);
 
         ProcessCommand.RaiseCanExecuteChanged();
         RaisePropertyChanged(nameof(IsSingleFile));
@@ -161,12 +161,12 @@ public class SplitViewModel : GridViewToolViewModelBase
         var folder = Path.GetDirectoryName(_thumbnails.Parent.CurrentOpenedDocument.FilePath);
         // The path holds a literal {0} that is later replaced with each part's DocumentNumber; the
         // path is no format string, as names may hold braces.
-        var communityChangedPath = FileLocationSelector.GetFilePath(Path.Combine(folder, $"{docName}-{{0}}.pdf"));
-        var fileName = Path.GetFileName(communityChangedPath); // Fetch filename eg. "name-{0}.pdf" etc.
+        var changedPath = FileLocationSelector.GetFilePath(Path.Combine(folder, $"{docName}-{{0}}.pdf"));
+        var fileName = Path.GetFileName(changedPath); // Fetch filename eg. "name-{0}.pdf" etc.
 
         // create a dedicated folder for this split (avoids collisions)
         var extendedChangedFolder = Path.Combine(
-            Path.GetDirectoryName(communityChangedPath),
+            Path.GetDirectoryName(changedPath),
             $"{docName}_{DateTime.Now:yyyyMMddHHmmss}_split"
         );
         Directory.CreateDirectory(extendedChangedFolder);
