@@ -105,7 +105,7 @@ namespace Obvabex.Application.Modules.EditingTools {
             ProcessCommand.RaiseCanExecuteChanged();
         }
 
-        protected async Task ProcessSingleFile(PDFDoc doc, object state, bool differenciate = true) {
+        protected async Task ProcessSingleFile(PDFDoc doc, object state, bool differentiate = true) {
             Parent.EditingToolStatusType = EditingToolStatusType.IsProcessing;
             
             var cancellationTokenSource = new CancellationTokenSource();
@@ -121,11 +121,11 @@ namespace Obvabex.Application.Modules.EditingTools {
         }
 
         protected async Task ProcessMultipleFiles(object state) {
-            var cancellationToken = new CancellationTokenSource();
+            var cancellationTokenSource = new CancellationTokenSource();
             var filesReady = new List<ConvertedDocument>();
             var filesProcessed = 0;
             var filesFailed = 0;
-            _cancellationTokenSource = cancellationToken;
+            _cancellationTokenSource = cancellationTokenSource;
             _notificationService.NotifyConversionProcessing(Parent, CancelAllConversions);
 
             Parent.EditingToolStatusType = EditingToolStatusType.IsProcessing;
@@ -146,7 +146,7 @@ namespace Obvabex.Application.Modules.EditingTools {
             async Task ProcessFileAsync(ConvertedDocument document) {
                 // A file that starts after cancellation is marked Failed instead of being
                 // processed.
-                if (cancellationToken.IsCancellationRequested) {
+                if (cancellationTokenSource.IsCancellationRequested) {
                     document.ConversionState = ConversionState.Failed;
                 } else {
                     document.ConversionState = ConversionState.Processing;

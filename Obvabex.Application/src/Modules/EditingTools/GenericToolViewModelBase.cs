@@ -53,9 +53,9 @@ public abstract class GenericToolViewModelBase : ContextViewModelBase
         // process button is enabled.
         ProcessCommand = new AsyncCommand<object>(TryProcessAsync, CanProcess);
         CloseRightSideWindowCommand = new RelayCommand(CloseRightSideWindow);
-        // Only the tool types listed in InitializeFileLocationSelector get an output location
+        // Only the tool types listed in HasFileLocationSelector get an output location
         // selector; for every other type this property stays null, so callers must check for null.
-        FileLocationSelector = InitializeFileLocationSelector() != false ? App.ServiceProvider.CreateInstance<FileLocationSelectorViewModel>(this, IsSaveOptionsVisible()) : null;
+        FileLocationSelector = HasFileLocationSelector() ? App.ServiceProvider.CreateInstance<FileLocationSelectorViewModel>(this, IsSaveOptionsVisible()) : null;
 
         // Login changes can change pro status, so the badge visibility is re-raised whenever an
         // AuthenticationChanged message arrives.
@@ -86,7 +86,7 @@ public abstract class GenericToolViewModelBase : ContextViewModelBase
         return _sidePanelType is SidePanelType.NumberPage or SidePanelType.Unlock or SidePanelType.Lock or SidePanelType.BatchUnlock or SidePanelType.BatchLock or SidePanelType.Extract or SidePanelType.Split;
     }
 
-    private bool InitializeFileLocationSelector()
+    private bool HasFileLocationSelector()
     {
         switch (_sidePanelType)
         {
