@@ -28,14 +28,14 @@ public class HighlighterPropertiesAnnotationViewModel : HighlighterPropertiesVie
 
     private void SetAnnotationProperties(HighlighterModel tool)
     {
-        selectedHiglighterType = tool.HighlighterType;
+        selectedHighlighterType = tool.HighlighterType;
         // The colour is rebuilt with the highlighter's fixed alpha before the lookup, so it
         // matches the entries in the stroke colour table.
         selectedStrokeColorType = HighlighterService.GetSelectedStrokeColorType(GetTransparentColorCode(tool.StrokeColor.Color));
 
         // Only the Free highlighter supports a stroke thickness. 
         // If we read this property out of a Text highlighter the property is set to 0, which then causes problems for the adjusted thickness and the thickness type drop-down.
-        if (selectedHiglighterType == HighlighterType.Free)
+        if (selectedHighlighterType == HighlighterType.Free)
         {
             selectedStrokeThicknessType = HighlighterService.GetSelectedStrokeThicknessType(tool.StrokeThickness);
             adjustedThickness = tool.StrokeThickness;
@@ -49,7 +49,7 @@ public class HighlighterPropertiesAnnotationViewModel : HighlighterPropertiesVie
 
         // The thickness values were only updated for Free, so only they are announced. For Text
         // the previous thickness stays on show.
-        if (selectedHiglighterType == HighlighterType.Free)
+        if (selectedHighlighterType == HighlighterType.Free)
         {
             RaisePropertyChanged("SelectedStrokeThicknessType");
             RaisePropertyChanged("AdjustedThickness");

@@ -11,7 +11,7 @@ public class HighlighterPropertiesToolViewModel : HighlighterPropertiesViewModel
     /// <summary>
     /// Defaults used when no tool has been saved yet: a Free highlighter, red, extra-fine stroke.
     /// </summary>
-    private static readonly int DefaultHighlighterType = (int)HighlighterType.Free;
+    private static readonly HighlighterType DefaultHighlighterType = HighlighterType.Free;
     private static readonly string DefaultStrokeColorCode = HighlighterService.HighlighterStrokeColors[HighlighterSelectableStrokeColorType.Red];
     private static readonly double DefaultStrokeThicknessValue = HighlighterService.HighlighterThicknessValues[HighlighterStrokeThicknessType.ExtraFine];
     
@@ -57,7 +57,7 @@ public class HighlighterPropertiesToolViewModel : HighlighterPropertiesViewModel
         CallUpdateAnnotation();
 
         // Set view properties to saved tool:
-        selectedHiglighterType = savedTool.HighlighterType;
+        selectedHighlighterType = savedTool.HighlighterType;
         // Unlike the annotation view model, the colour string is looked up as saved, with no alpha
         // substitution.
         selectedStrokeColorType = HighlighterService.GetSelectedStrokeColorType(savedTool.StrokeColor.Color.ToString());
@@ -70,11 +70,11 @@ public class HighlighterPropertiesToolViewModel : HighlighterPropertiesViewModel
 
         // Create default annotation
         var brushConverter = new BrushConverter();
-        // The default tool sets no selectedHiglighterType. That field stays at its default enum
+        // The default tool sets no selectedHighlighterType. That field stays at its default enum
         // value while the tool itself is Free.
         tool = new HighlighterModel()
         {
-            HighlighterType = (HighlighterType)DefaultHighlighterType,
+            HighlighterType = DefaultHighlighterType,
             StrokeColor = (SolidColorBrush)brushConverter.ConvertFrom(DefaultStrokeColorCode),
             StrokeThickness = DefaultStrokeThicknessValue,
         };

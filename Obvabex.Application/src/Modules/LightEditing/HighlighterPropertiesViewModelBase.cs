@@ -15,7 +15,7 @@ public abstract class HighlighterPropertiesViewModelBase : ViewModelBase
     protected readonly IHighlighterService toolService;
     protected readonly Action<AnnotationModel> updateAnnotation;
     protected double adjustedThickness;
-    protected HighlighterType selectedHiglighterType;
+    protected HighlighterType selectedHighlighterType;
     protected HighlighterSelectableStrokeColorType selectedStrokeColorType;
     protected HighlighterStrokeThicknessType selectedStrokeThicknessType;
     protected HighlighterModel tool;
@@ -28,11 +28,11 @@ public abstract class HighlighterPropertiesViewModelBase : ViewModelBase
 
     public HighlighterType SelectedHighlighterType
     {
-        get => selectedHiglighterType;
+        get => selectedHighlighterType;
         set
         {
-            Set(ref selectedHiglighterType, value);
-            OnSelectedHighlighterTypeChanged(selectedHiglighterType);
+            Set(ref selectedHighlighterType, value);
+            OnSelectedHighlighterTypeChanged(selectedHighlighterType);
         }
     }
 
@@ -72,9 +72,9 @@ public abstract class HighlighterPropertiesViewModelBase : ViewModelBase
     public bool IsThicknessEnabled =>
         SelectedHighlighterType == HighlighterType.Free;
 
-    private void OnSelectedHighlighterTypeChanged(HighlighterType selectedHiglighterType)
+    private void OnSelectedHighlighterTypeChanged(HighlighterType selectedHighlighterType)
     {
-        UpdateAnnotationOnHighlighterTypeChanged(selectedHiglighterType);
+        UpdateAnnotationOnHighlighterTypeChanged(selectedHighlighterType);
         RaisePropertyChanged("IsThicknessEnabled");
     }
 

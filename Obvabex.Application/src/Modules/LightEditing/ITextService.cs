@@ -9,6 +9,6 @@ namespace Obvabex.Application.Modules.LightEditing
     public interface ITextService
     {
         TextModel GetSavedTool();
-        void SaveTool(TextModel Text);
+        void SaveTool(TextModel text);
     }
 }

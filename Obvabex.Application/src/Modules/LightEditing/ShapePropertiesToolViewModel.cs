@@ -13,7 +13,7 @@ public class ShapePropertiesToolViewModel : ShapePropertiesViewModelBase
     /// <summary>
     /// Rectangle is the default shape; CallUpdateAnnotation sends it as a Rectangle annotation.
     /// </summary>
-    private static readonly int DefaultShapeType = (int)ShapeType.Rectangle;
+    private static readonly ShapeType DefaultShapeType = ShapeType.Rectangle;
     private static readonly string DefaultFillColorCode = ShapeService.ShapeFillColors[ShapeSelectableFillColorType.Red];
     private static readonly string DefaultStrokeColorCode = ShapeService.ShapeStrokeColors[ShapeSelectableStrokeColorType.Red];
     private static readonly double DefaultStrokeThicknessValue = ShapeService.ShapeThicknessValues[ShapeStrokeThicknessType.ExtraFine];
@@ -68,7 +68,7 @@ public class ShapePropertiesToolViewModel : ShapePropertiesViewModelBase
         // Create tool with color codes for rectangle / red / extra fine
         tool = new ShapeModel
         {
-            ShapeType = (ShapeType)DefaultShapeType,
+            ShapeType = DefaultShapeType,
             FillColor = (SolidColorBrush)new BrushConverter().ConvertFrom(DefaultFillColorCode),
             StrokeColor = (SolidColorBrush)new BrushConverter().ConvertFrom(DefaultStrokeColorCode),
             StrokeThickness = DefaultStrokeThicknessValue,
