@@ -75,8 +75,6 @@ public class DragDropViewModel : ViewModelBase
         IsDraggingToList = false;
 
         // Returns null if the data holds no file list; the cast throws if it holds something else.
-        var names = (string[])dataObject.GetData(DataFormats.FileDrop);
-
-        return names;
+        return (string[])dataObject.GetData(DataFormats.FileDrop);
     }
 }

@@ -173,7 +173,7 @@ namespace Obvabex.Application.Modules.EditingTools {
             };
         }
 
-        public string GetConvertedFilePath(ConvertedDocument document, string @extension, string suffix = "_converted") {
+        public string GetConvertedFilePath(ConvertedDocument document, string extension, string suffix = "_converted") {
             var path = GetConvertedFilePath(document);
             var directory = Path.GetDirectoryName(path);
             var filename = Path.GetFileNameWithoutExtension(path);
