@@ -239,12 +239,12 @@ namespace Obvabex.Application.Modules.EditingTools
 
         protected override void SaveToolSettings(object state)
         {
-            var _state = state as CompressionModel;
+            var compressionModel = state as CompressionModel;
 
             // A state that is not a CompressionModel leaves the remembered level unchanged, but
             // the base settings are still saved.
-            if (_state != null)
-                Settings.Default.SelectedCompression = (int)_state.CompressionType;
+            if (compressionModel != null)
+                Settings.Default.SelectedCompression = (int)compressionModel.CompressionType;
 
             base.SaveToolSettings(state);
         }

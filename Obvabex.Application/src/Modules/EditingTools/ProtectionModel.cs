@@ -144,14 +144,14 @@ namespace Obvabex.Application.Modules.EditingTools
             if (Password.Length != PasswordReTyped.Length)
                 return false;
 
-            var unaBptr1 = Marshal.SecureStringToBSTR(Password);
-            var unaBptr2 = Marshal.SecureStringToBSTR(PasswordReTyped);
+            var bstr1 = Marshal.SecureStringToBSTR(Password);
+            var bstr2 = Marshal.SecureStringToBSTR(PasswordReTyped);
             try
             {
                 // The BSTR length prefix sits in the 4 bytes before the pointer and counts bytes,
                 // so the loop below covers every UTF-16 byte.
-                var len1 = Marshal.ReadInt32(unaBptr1, -4);
-                var len2 = Marshal.ReadInt32(unaBptr2, -4);
+                var len1 = Marshal.ReadInt32(bstr1, -4);
+                var len2 = Marshal.ReadInt32(bstr2, -4);
 
                 if (len1 != len2)
                     return false;
@@ -159,16 +159,16 @@ namespace Obvabex.Application.Modules.EditingTools
                 int result = 0;
                 for (int i = 0; i < len1; i++)
                 {
-                    byte b1 = Marshal.ReadByte(unaBptr1 + i);
-                    byte b2 = Marshal.ReadByte(unaBptr2 + i);
+                    byte b1 = Marshal.ReadByte(bstr1 + i);
+                    byte b2 = Marshal.ReadByte(bstr2 + i);
                     result |= b1 ^ b2;
                 }
                 return result == 0;
             }
             finally
             {
-                Marshal.ZeroFreeBSTR(unaBptr1);
-                Marshal.ZeroFreeBSTR(unaBptr2);
+                Marshal.ZeroFreeBSTR(bstr1);
+                Marshal.ZeroFreeBSTR(bstr2);
             }
         }
     }
