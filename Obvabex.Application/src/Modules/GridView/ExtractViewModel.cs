@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -154,8 +153,6 @@ namespace Obvabex.Application.Modules.GridView
             var extendedChangedFolder = Path.Combine(Path.GetDirectoryName(changedPath), string.Format("{0}_{1:yyyyMMddHHmmss}_extract", fileName, DateTime.Now));
             Directory.CreateDirectory(extendedChangedFolder);
             var extendedChangedPath = Path.Combine(extendedChangedFolder, changedName);
-
-            var stopwatch = Stopwatch.StartNew();
 
             if (IsSeparateFiles)
             {

@@ -1,7 +1,6 @@
 using System;
 using System.Buffers;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -172,7 +171,6 @@ public class SplitViewModel : GridViewToolViewModelBase
         Directory.CreateDirectory(extendedChangedFolder);
         var extendedChangedPath = Path.Combine(extendedChangedFolder, fileName);
 
-        var sw = Stopwatch.StartNew();
         var options = new ParallelOptions
         {
             MaxDegreeOfParallelism = _degreeOfParallelism,
