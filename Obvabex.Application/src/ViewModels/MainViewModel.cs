@@ -287,7 +287,7 @@ namespace Obvabex.Application.ViewModels
                 // refresh run at the same time.
                 Task<string> updateCheckTask = _updateService.GetAvailableUpdateAsync();
 
-                List<Task> appLaodTasks =
+                List<Task> appLoadTasks =
                 [
                     updateCheckTask,
                     Context.UpdateAuthenticationStateAsync()
@@ -320,7 +320,7 @@ namespace Obvabex.Application.ViewModels
 
                 // One failed task makes WhenAll throw here, so neither the update banner nor the
                 // modal is set on that run.
-                await Task.WhenAll(appLaodTasks);
+                await Task.WhenAll(appLoadTasks);
 
                 // Check for an update
                 ShowUpdateAvailable = !String.IsNullOrEmpty(updateCheckTask.Result);
@@ -426,19 +426,19 @@ namespace Obvabex.Application.ViewModels
         private BatchProcessViewModel OpenBatchProcess(SidePanelType sidePanelType, string trigger)
         {
             //Dupication prevention
-            var ex = Tabs.OfType<BatchProcessViewModel>().FirstOrDefault(x => x.Type == sidePanelType);
+            var existingTab = Tabs.OfType<BatchProcessViewModel>().FirstOrDefault(x => x.Type == sidePanelType);
 
-            if (ex != null)
+            if (existingTab != null)
             {
-                SelectedTab = ex;
-                return ex;
+                SelectedTab = existingTab;
+                return existingTab;
             }
 
             var vm = App.ServiceProvider.CreateInstance<BatchProcessViewModel>(this, sidePanelType);
             Tabs.Add(vm);
             SelectedTab = vm;
-            var honeymilk = TrackBatchTabs(sidePanelType);
-            TrackEventAsyncCommand.Execute(Event.Page.Opened(page: sidePanelType.EnumDescription(), trigger: trigger, tabInfo: honeymilk));
+            var tabInfo = TrackBatchTabs(sidePanelType);
+            TrackEventAsyncCommand.Execute(Event.Page.Opened(page: sidePanelType.EnumDescription(), trigger: trigger, tabInfo: tabInfo));
             return vm;
         }
 
@@ -492,10 +492,10 @@ namespace Obvabex.Application.ViewModels
         private void OpenFileDialog(string trigger)
         {
             // A null result means the dialog was cancelled.
-            var fileWildcard = GetDocumentForOpen().OpenFileDialogAction();
-            if (fileWildcard != null)
+            var filePath = GetDocumentForOpen().OpenFileDialogAction();
+            if (filePath != null)
             {
-                TryOpenPDF(fileWildcard, Path.GetFileName(fileWildcard), trigger);
+                TryOpenPDF(filePath, Path.GetFileName(filePath), trigger);
             }
         }
 
