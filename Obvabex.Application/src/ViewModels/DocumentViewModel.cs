@@ -374,7 +374,7 @@ namespace Obvabex.Application.ViewModels
             }
         }
 
-        public PageOrientation CurrentPageOrienatation
+        public PageOrientation CurrentPageOrientation
         {
             get
             {
@@ -619,10 +619,10 @@ namespace Obvabex.Application.ViewModels
             catch (Exception ex)
             {
                 string openFailure = OpenFailure.Describe(failureState, ex);
-                int num = SafeFileSize(NewDocumentToOpen);
-                _logger.LogError(TrackingLogger.NotACrash, ex, "Could not open '{FilePath}' (trigger: {Trigger}, size: {Size}, {Failure})", filePath, trigger, num, openFailure);
+                int fileSize = SafeFileSize(NewDocumentToOpen);
+                _logger.LogError(TrackingLogger.NotACrash, ex, "Could not open '{FilePath}' (trigger: {Trigger}, size: {Size}, {Failure})", filePath, trigger, fileSize, openFailure);
                 ToastModel.ShowSimpleError(this, Resource.Exception_InvalidPDF);
-                TrackOpenFailure(filePath, trigger, num, openFailure);
+                TrackOpenFailure(filePath, trigger, fileSize, openFailure);
                 continuation?.Invoke(obj: false);
                 return;
             }
@@ -716,19 +716,19 @@ namespace Obvabex.Application.ViewModels
         public string TrackTabs()
         {
             int docTabs = Parent.Tabs.Where((TabViewModelBase t) => t is DocumentViewModel).Count();
-            int maxWindowsTabs = MultipleWindowManager.Current.OpenWindows.Count();
-            int newWindowTabs = 0;
+            int windowCount = MultipleWindowManager.Current.OpenWindows.Count();
+            int allDocTabs = 0;
             foreach (ITabWindow window in MultipleWindowManager.Current.OpenWindows)
             {
                 MainViewModel windowViewModel = window?.ViewModel;
                 if (windowViewModel != null)
                 {
-                    newWindowTabs += windowViewModel.Tabs.Where((TabViewModelBase t) => t is DocumentViewModel).Count();
+                    allDocTabs += windowViewModel.Tabs.Where((TabViewModelBase t) => t is DocumentViewModel).Count();
                 }
             }
             // Example: 2 document tabs here and 5 across 3 open windows gives "2 tabs;3 tabs/2
             // windows". The other windows are counted without this one.
-            return $"{docTabs} tabs;{newWindowTabs - docTabs} tabs/{maxWindowsTabs - 1} windows";
+            return $"{docTabs} tabs;{allDocTabs - docTabs} tabs/{windowCount - 1} windows";
         }
 
         private void SendDocLoadedMessage()

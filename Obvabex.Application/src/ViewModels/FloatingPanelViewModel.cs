@@ -294,7 +294,7 @@ namespace Obvabex.Application.ViewModels
         /// </summary>
         private void UpdateThumbnails()
         {
-            Parent.RaisePropertyChanged(nameof(DocumentViewModel.CurrentPageOrienatation));
+            Parent.RaisePropertyChanged(nameof(DocumentViewModel.CurrentPageOrientation));
             MessengerInstance.Send(new MessengerNotification(_parent, MessengerEnum.UpdateThumbnails));
         }
 
