@@ -109,10 +109,10 @@ namespace Obvabex.Application
 			ServiceProvider = _host.Services;
 
 			var trackingService = ServiceProvider.GetService<ITrackingService>();
-			var tmp = ServiceProvider.GetService<ILoggerFactory>();
+			var loggerFactory = ServiceProvider.GetService<ILoggerFactory>();
 			// The tracking provider is attached after the host is built, so log entries written
 			// from here on also reach the tracking service.
-			tmp?.AddProvider(new TrackingLoggerProvider(trackingService));
+			loggerFactory?.AddProvider(new TrackingLoggerProvider(trackingService));
 			SetupExceptionHandling();
 
 			TranslationSource.Instance.AddResourceManager(Obvabex.Translations.Resource.ResourceManager);
