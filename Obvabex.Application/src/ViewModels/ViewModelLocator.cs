@@ -13,17 +13,17 @@ public class ViewModelLocator : GalaSoft.MvvmLight.ViewModelBase
     /// GetRequiredService throws when the type is not registered, so every view model resolved this
     /// way must be registered in the container.
     /// </summary>
-    public MainViewModel MainViewModel { get; } = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<MainViewModel>(App.ServiceProvider);
+    public MainViewModel MainViewModel { get; } = App.ServiceProvider.GetRequiredService<MainViewModel>();
 
-    public AccountViewModel AccountViewModel { get; } = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<AccountViewModel>(App.ServiceProvider);
+    public AccountViewModel AccountViewModel { get; } = App.ServiceProvider.GetRequiredService<AccountViewModel>();
 
-    public ProcessingViewModel ProcessingViewModel { get; } = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<ProcessingViewModel>(App.ServiceProvider);
+    public ProcessingViewModel ProcessingViewModel { get; } = App.ServiceProvider.GetRequiredService<ProcessingViewModel>();
 
-    public OpenProtectedFileViewModel OpenProtectedFileViewModel { get; } = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<OpenProtectedFileViewModel>(App.ServiceProvider);
+    public OpenProtectedFileViewModel OpenProtectedFileViewModel { get; } = App.ServiceProvider.GetRequiredService<OpenProtectedFileViewModel>();
 
-    public LanguageSelectorViewModel LanguageSelectorViewModel { get; } = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<LanguageSelectorViewModel>(App.ServiceProvider);
+    public LanguageSelectorViewModel LanguageSelectorViewModel { get; } = App.ServiceProvider.GetRequiredService<LanguageSelectorViewModel>();
 
-    public Modules.Surveys.NpsViewModel NpsViewModel { get; } = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<Modules.Surveys.NpsViewModel>(App.ServiceProvider);
+    public Modules.Surveys.NpsViewModel NpsViewModel { get; } = App.ServiceProvider.GetRequiredService<Modules.Surveys.NpsViewModel>();
 
     /// <summary>
     /// These two are built through InjectionExtensions.CreateInstance rather than taken from the
