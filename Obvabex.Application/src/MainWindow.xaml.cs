@@ -101,10 +101,7 @@ public partial class MainWindow : MetroWindow, ITabWindow
         base.Show();
     }
 
-    /// <summary>
-    /// The height from MetroWindow is truncated to whole pixels.
-    /// </summary>
-    int ITabWindow.TitleBarHeight => (int) base.TitleBarHeight;
+    int ITabWindow.TitleBarHeight => base.TitleBarHeight;
 
     private enum DWMWINDOWATTRIBUTE : uint
     {
