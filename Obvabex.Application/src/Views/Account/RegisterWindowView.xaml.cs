@@ -34,12 +34,12 @@ namespace Obvabex.Application.Views.Account
 
 		#region Event handlers
 
-		private void LoginFormView_OnInitialized(object sender, EventArgs e)
+		private void RegisterWindowView_OnInitialized(object sender, EventArgs e)
 		{
 			((AccountViewModel) DataContext).RegisterModel.EnableValidation();
 		}
 
-		private void LoginFormView_Closing(object sender, CancelEventArgs e)
+		private void RegisterWindowView_Closing(object sender, CancelEventArgs e)
 		{
 			// Unregistering on close stops the messenger from keeping this view alive and
 			// resetting the form after it is gone.
