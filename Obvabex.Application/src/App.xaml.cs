@@ -370,13 +370,13 @@ namespace Obvabex.Application
 			#region Windows variables
 
 			var winBuildNumber = Microsoft.Win32.Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "UBR", 0);
-			var p = Environment.OSVersion.Version;
+			var osVersion = Environment.OSVersion.Version;
 
 			#endregion Windows variables
 
 			// Gives a comment such as "(Windows 10.0.19045.3803; a1b2c3; en-US)". If the registry
 			// key is missing, GetValue returns null and the build part is empty.
-			yield return new ProductInfoHeaderValue($"(Windows {p.ToString(3)}.{winBuildNumber}; {sb}; {System.Globalization.CultureInfo.CurrentUICulture.Name})");
+			yield return new ProductInfoHeaderValue($"(Windows {osVersion.ToString(3)}.{winBuildNumber}; {sb}; {System.Globalization.CultureInfo.CurrentUICulture.Name})");
 			yield return new ProductInfoHeaderValue("dotnet", "6.0");
 		}
 
