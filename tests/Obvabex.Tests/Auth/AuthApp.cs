@@ -121,8 +121,8 @@ public sealed class AuthApp {
 
     /// <summary>
     /// Opens the sign-in page the program hands over and follows its redirect back to the program's
-    /// loopback listener. AuthenticationService drops the port of the sign-in address (UriBuilder Port = -1), so the
-    /// stand-in server's port is put back first.
+    /// loopback listener. AuthenticationService drops the port of the sign-in address
+    /// (UriBuilder Port = -1), so the stand-in server's port is put back first.
     /// </summary>
     public sealed class BrowserStandIn : IUtilitiesService {
         public List<Uri> Opened { get; } = new();

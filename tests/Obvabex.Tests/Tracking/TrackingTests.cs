@@ -13,8 +13,9 @@ using Xunit;
 namespace Obvabex.Tests.Tracking;
 
 /// <summary>
-/// The Tracking project wired as App.ConfigureServices wires it: the "TrackingAnalytics" client, the ProService
-/// of the Auth project for the geo-IP country, a settings object holding GeoIpCountry and the CSV logger.
+/// The Tracking project wired as App.ConfigureServices wires it: the "TrackingAnalytics" client, the
+/// ProService of the Auth project for the geo-IP country, a settings object holding GeoIpCountry and the
+/// CSV logger.
 /// </summary>
 [Collection("Servers")]
 public class TrackingTests : IDisposable {
